@@ -1,0 +1,10 @@
+namespace Valsara.Advantage.Forms
+{
+
+    internal class DummyExchangeRates
+    {
+        public DummyExchangeRates()
+        {
+        }
+    }
+}
