@@ -69,7 +69,7 @@ namespace Valsara.Advantage.Forms
 					MessageBox.Show(App.Title + " encountered an error reading your registration information.\r\nPlease enter your serial number again.\n\rIf you continue to receive this message, contact technical support.", "Registration Error");
 				}
 				if (!registrationValid ||
-					(App.RegistrationType == RegistrationType.TrialValid))
+					(App.RegistrationType == RegistrationType.Demo))
 				{
 					sVersion = "Evaluation period ends in " + App.EvaluationDaysRemaining.ToString() + (App.EvaluationDaysRemaining == 1 ? " day." : " days.");
 

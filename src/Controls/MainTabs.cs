@@ -133,7 +133,7 @@ namespace Valsara.Advantage.Controls
 		private void SetDefaultTabOrder()
 		{
 			this.tabTypes = new MainTabTypes[3] {
-													MainTabTypes.Expression,
+													MainTabTypes.Keypad,
 													MainTabTypes.Memory,
 													MainTabTypes.Tape
 												};

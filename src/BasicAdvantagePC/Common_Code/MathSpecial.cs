@@ -409,7 +409,7 @@ namespace Valsara.Advantage
         {
             string result = "";
 
-            if (App.Settings.PrecisionMethod == PrecisionMethods.DecimalPlaces || quantityTypeName == "Currency")
+            if (App.Settings.PrecisionMethod == Enums.PrecisionMethods.DecimalPlaces || quantityTypeName == "Currency")
             {
                 long pdp;
                 if (quantityTypeName == "Currency")

@@ -1,0 +1,6 @@
+namespace Valsara.Advantage.AdvantageServices
+{
+    public class Services : System.Web.Services.Protocols.SoapHttpClientProtocol
+    {
+    }
+}

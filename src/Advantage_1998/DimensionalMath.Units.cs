@@ -1,0 +1,6 @@
+namespace Valsara.Advantage
+{
+    public partial class DimensionalMath
+    {
+    }
+}

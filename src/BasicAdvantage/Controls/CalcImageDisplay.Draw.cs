@@ -1,0 +1,6 @@
+namespace Valsara.Advantage.Controls
+{
+    public partial class CalcImageDisplay
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Valsara.Advantage.Forms
+{
+    public class frmOptionsEntry : System.Windows.Forms.Form
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Valsara.Advantage.Forms
+{
+    public class frmOptionsPreferences : System.Windows.Forms.Form
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Valsara.Advantage.Forms
+{
+    public class frmPopupMenu : System.Windows.Forms.Form
+    {
+    }
+}

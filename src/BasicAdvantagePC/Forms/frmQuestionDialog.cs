@@ -1,0 +1,6 @@
+namespace Valsara.Advantage.Forms
+{
+    public class frmQuestionDialog : System.Windows.Forms.Form
+    {
+    }
+}

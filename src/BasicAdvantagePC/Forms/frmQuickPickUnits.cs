@@ -1,0 +1,6 @@
+namespace Valsara.Advantage.Forms
+{
+    public class frmQuickPickUnits : System.Windows.Forms.Form
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Valsara.Advantage.Forms
+{
+    public class frmTabOrder : System.Windows.Forms.Form
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Valsara.Advantage
+{
+    public class RandomNumbers
+    {
+    }
+}

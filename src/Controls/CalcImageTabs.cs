@@ -1,0 +1,6 @@
+namespace Valsara.Advantage.Controls
+{
+    public class CalcImageTabs : System.Windows.Forms.Control
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Valsara.Advantage.Controls
+{
+    public class CalcLabel : System.Windows.Forms.Control
+    {
+    }
+}

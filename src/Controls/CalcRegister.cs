@@ -1,0 +1,6 @@
+namespace Valsara.Advantage.Controls
+{
+    public class CalcRegister : System.Windows.Forms.Control
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace Microsoft.Win32.Security
+{
+    public class SecurityDescriptor { }
+}
