@@ -1,6 +1,23 @@
+using System.IO;
+using System.Media;
+
 namespace Valsara.Advantage
 {
+    /// <summary>
+    /// A sound loaded from a wave stream, such as the key click.
+    /// </summary>
     public class Sound
     {
+        private SoundPlayer player;
+
+        public Sound(Stream stream)
+        {
+            player = new SoundPlayer(stream);
+        }
+
+        public void Play()
+        {
+            player.Play();
+        }
     }
 }
