@@ -75,7 +75,7 @@ namespace Advantage.Tests
         /// <summary>Runs Steps.step on the UI thread and returns its result.</summary>
         public object Do(string step, params object[] args)
         {
-            MethodInfo m = typeof(Steps).GetMethod(step);
+            MethodInfo m = Step(step);
             try
             {
                 return App.MainForm.Invoke(new Func<object>(() => m.Invoke(null, args)));
@@ -84,6 +84,15 @@ namespace Advantage.Tests
             {
                 throw new Exception(e.InnerException.ToString());
             }
+        }
+
+        /// <summary>The public static method of that name in the test assembly's static classes.</summary>
+        static MethodInfo Step(string name)
+        {
+            foreach (Type t in typeof(Steps).Assembly.GetTypes())
+                if (t.IsAbstract && t.IsSealed && t.GetMethod(name) != null)
+                    return t.GetMethod(name);
+            throw new ArgumentException("no step " + name);
         }
 
         /// <summary>Waits until Steps.step gives the expected result.</summary>
@@ -95,7 +104,7 @@ namespace Advantage.Tests
         /// <summary>Starts Steps.step on the UI thread without waiting: for steps that open a modal dialog.</summary>
         public void Post(string step, params object[] args)
         {
-            MethodInfo m = typeof(Steps).GetMethod(step);
+            MethodInfo m = Step(step);
             App.MainForm.BeginInvoke(new MethodInvoker(() => m.Invoke(null, args)));
         }
 
@@ -107,7 +116,7 @@ namespace Advantage.Tests
             object[] all = new object[args.Length + 1];
             all[0] = form;
             args.CopyTo(all, 1);
-            MethodInfo m = typeof(Steps).GetMethod(step);
+            MethodInfo m = Step(step);
             return form.Invoke(new Func<object>(() => m.Invoke(null, all)));
         }
 
