@@ -1,16 +1,10 @@
-using System;
-using System.Collections;
-
 namespace Valsara.Advantage
 {
     /// <summary>
     /// An ordered list of unit definitions, keyed by their symbols.
     /// </summary>
-    public class UnitDefinitionsCollection : IEnumerable
+    public class UnitDefinitionsCollection : KeyedList
     {
-        private ArrayList list = new ArrayList();
-        private Hashtable hashTable = new Hashtable();
-
         public UnitDefinition CreateUnitDefinition(QuantityType qt, string symbol, double factor)
         {
             return CreateUnitDefinition(qt, symbol, factor, false, false);
@@ -35,65 +29,19 @@ namespace Valsara.Advantage
             return ud;
         }
 
-        public int Count
-        {
-            get { return list.Count; }
-        }
-
         public UnitDefinition this[string key]
         {
-            get
-            {
-                if (this.Contains(key) == false)
-                    throw new ArgumentException("List does not contain the specified key.", "key");
-
-                return (UnitDefinition)hashTable[key];
-            }
+            get { return (UnitDefinition)ItemOf(key); }
         }
 
         public UnitDefinition this[int index]
         {
-            get { return (UnitDefinition)list[index]; }
+            get { return (UnitDefinition)ItemAt(index); }
         }
 
         public void Add(UnitDefinition value, string key)
         {
-            if (key == null)
-                throw new ArgumentNullException("key", "Key cannot be null.");
-
-            if (this.Contains(key) == true)
-                throw new ArgumentException("List already contains the specified key.", "key");
-
-            hashTable.Add(key, value);
-            list.Add(value);
-        }
-
-        public void Clear()
-        {
-            hashTable.Clear();
-            list.Clear();
-        }
-
-        public void Remove(string key)
-        {
-            if (key == null)
-                throw new ArgumentNullException("key", "Key cannot be null.");
-
-            if (this.Contains(key) == false)
-                throw new ArgumentException("List does not contain the specified key.", "key");
-
-            list.Remove(hashTable[key]);
-            hashTable.Remove(key);
-        }
-
-        public bool Contains(string key)
-        {
-            return hashTable.Contains(key);
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return list.GetEnumerator();
+            AddItem(value, key);
         }
     }
 }
