@@ -36,8 +36,15 @@ namespace Advantage.Tests
 
         public void Dispose()
         {
-            if (Program.Running) Program.Post("Exit");
-            Program.WaitForExit();
+            // Cleanup only: a failed test keeps its own message.
+            try
+            {
+                if (Program.Running) Program.Post("Exit");
+                Program.WaitForExit();
+            }
+            catch (Exception)
+            {
+            }
 
         }
     }
