@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Media;
 
@@ -17,7 +18,9 @@ namespace Valsara.Advantage
 
         public void Play()
         {
-            player.Play();
+            // Mono's player spins for ever where there is no sound device.
+            if (Environment.OSVersion.Platform != PlatformID.Unix || Directory.Exists("/dev/snd"))
+                player.Play();
         }
     }
 }
