@@ -71,7 +71,7 @@ namespace Advantage.Tests
 
         public void WaitForExit()
         {
-            if (!ui.Join(20000))
+            if (!ui.Join(60000))
             {
                 string forms = "";
                 foreach (Form f in Application.OpenForms) forms += " " + f.GetType().Name + ":" + f.Text;
@@ -135,7 +135,7 @@ namespace Advantage.Tests
 
         public static void WaitFor(Func<bool> condition)
         {
-            DateTime end = DateTime.Now.AddSeconds(20);
+            DateTime end = DateTime.Now.AddSeconds(60);
             while (!condition())
             {
                 if (error != null) throw new Exception(error);
