@@ -111,12 +111,12 @@ namespace Valsara.Advantage.Forms {
             App.PushCursor();
             if (App.GetExchangeRatesFromWeb()) {
 
+                //1.8 - make sure all the quantity types have their conversion values set right
+                App.QuantityTypes.LoadCurrencies();
+
                 // reload the rates into the grid
                 rates = App.LoadExchangeRateList();
                 dataGrid.DataSource = rates;
-
-                //1.8 - make sure all the quantity types have their conversion values set right
-                App.QuantityTypes.LoadCurrencies();
 
                 Graphics g = this.CreateGraphics();
                 g.FillRectangle(App.Brushes.White, 3, 272, 155, 19);
