@@ -604,6 +604,7 @@ namespace Valsara.Advantage.Forms
       private void LoadTabs()
       {
          tabs = new MainTabs();
+         tabs.SelectedTab = selectedTab;
          tabs.Bounds = new System.Drawing.Rectangle(0, 273, 188, 21);
          tabs.SelectedIndexChanged += new EventHandler(this.tabs_SelectedIndexChanged);
          tabs.GotFocus += new EventHandler(GeneralGotFocus);
@@ -1394,7 +1395,7 @@ namespace Valsara.Advantage.Forms
             string question = "Command requires an angle.";
             string title = "Angle Required";
             int defaultButton = 0;
-            int buttonCount = 1;
+            int buttonCount = 2;
             string[] buttonTexts = { "Change X to deg", "Change X to rad", "Cancel" };
             int answer = App.QuestionDialog(question, title, defaultButton, buttonCount, buttonTexts);
 
@@ -3243,7 +3244,7 @@ namespace Valsara.Advantage.Forms
       {
          if (e.Control)
          {
-            switch (e.KeyValue)
+            switch ((int)e.KeyCode)
             {
                case (int)(Keys.Q):
                   this.Close();
