@@ -3253,7 +3253,7 @@ namespace Valsara.Advantage.Forms
          }
          else
          {
-            ProcessKey(e.KeyValue, e.Shift);
+            ProcessKey((int)e.KeyCode, e.Shift);
          }
 
       }
