@@ -41,7 +41,7 @@ namespace Advantage.Tests
                 run.Do("RegisterPanel", "Evaluate", null);
                 run.Program.Post("Menu", "File", "Entry Options...");
                 run.Program.OnForm("Entry Options", "ArithDialog", "rbRPN", null, 0);
-                run.Program.Until("ArithPadReady", true);
+                run.Program.Until("ArithPadHasEnter", true);
                 Assert.Equal("7.0000 DEC", run.Do("ArithPad", "Key3 KeyEnter Key4 KeyAdd"));
                 run.Do("Keys", "9=2x");
                 Assert.Equal("9.0000 DEC|2.0000 DEC", run.Do("ArithXY"));
@@ -99,6 +99,17 @@ namespace Advantage.Tests
             foreach (string key in keys.Split(' '))
                 UnitSteps.Press(keypad, (KeyCommands)Enum.Parse(typeof(KeyCommands), key));
             return Steps.X();
+        }
+
+        /// <summary>Whether the main keypad has been rebuilt with the RPN Enter key and is ready.</summary>
+        public static bool ArithPadHasEnter()
+        {
+            Control keypad = (Control)Steps.Field(App.MainForm, "mainKeypad");
+            for (int y = 0; y < keypad.Height; y += 3)
+                for (int x = 0; x < keypad.Width; x += 3)
+                    if ((KeyCommands)Steps.Call(keypad, "GetKeyPressed", x, y) == KeyCommands.KeyEnter)
+                        return ArithPadReady();
+            return false;
         }
 
         /// <summary>Whether the main keypad takes the focus that a click needs (under Mono not at once after Evaluate).</summary>
