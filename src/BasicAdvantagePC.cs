@@ -1494,7 +1494,7 @@ namespace Valsara.Advantage
 				try
 				{
 					IDataObject clipObject = System.Windows.Forms.Clipboard.GetDataObject();
-					if ( clipObject.GetDataPresent( "SerializableDimensionalValue" ) )
+					if ( clipObject != null && clipObject.GetDataPresent( "SerializableDimensionalValue" ) )
 						SetMenuItemVisibleState( cm.MenuItems[1], true );
 					else
 						SetMenuItemVisibleState( cm.MenuItems[1], false );

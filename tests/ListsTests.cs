@@ -127,6 +127,9 @@ namespace Advantage.Tests
             using (ProgramRun run = Start())
             {
                 Type(run, "3", Keys.F1);
+                run.Program.Post("ListsMenu", "display");
+                Assert.Null(run.Do("FindForm", "Error"));
+                Assert.Equal("Copy Clear Convert Decimal F I F", run.Do("ListsMenu", "display"));
                 run.Do("ListsSetClipboardText", "text from another program");
                 Assert.Equal("Copy Clear Convert Decimal F I F", run.Do("ListsMenu", "display"));
                 run.Do("ListsMenuClick", "display", "Copy");
