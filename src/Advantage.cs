@@ -527,7 +527,7 @@ namespace Valsara.Advantage{
 						break;
 				}
 			}else{
-				if(Double.IsInfinity(siValue) || Double.IsPositiveInfinity(siValue)){
+				if(Double.IsPositiveInfinity(siValue)){
 					if(this.unitDefinition.Factor<0){
 						this.currentValue = Double.MaxValue;
 						this.siValue = this.currentValue * this.unitDefinition.Factor;

@@ -289,6 +289,7 @@ namespace Valsara.Advantage
 				g.DrawImage(bottml, new Rectangle( 0, height - 5, 5, 5 ), 0, 0, 5, 5, GraphicsUnit.Pixel, ImageAttributes.Transparent );
 
 	            g.Dispose();
+				btm.Dispose(); topr.Dispose(); bottmr.Dispose(); bottml.Dispose();
 
 				return bitmap;
 			}
@@ -854,6 +855,7 @@ namespace Valsara.Advantage
                 new Forms.frmQuestionDialog(question, caption, defaultButtonIndex,
                 cancelButtonIndex, false, buttonText);
             qd.ShowDialog(App.MainForm);
+            qd.Dispose();
             return qd.ButtonIndex;
         }
         #endregion All parameters
@@ -879,6 +881,7 @@ namespace Valsara.Advantage
                 new Forms.frmQuestionDialog(question, caption, 0,
                 unitDefinitions.Count, true, buttonText);
             qd.ShowDialog(App.MainForm);
+            qd.Dispose();
             if (qd.ButtonIndex < unitDefinitions.Count)
             {
                 if (qd.ButtonIndex == 0)

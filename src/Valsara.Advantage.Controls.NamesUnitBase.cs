@@ -30,6 +30,8 @@ namespace Valsara.Advantage.Enums
                     return "Solid Angle";
                 case Dimensions.Time:
                     return "Time";
+                case Dimensions.Currency:
+                    return "Currency";
                 default:
                     return "";
             }

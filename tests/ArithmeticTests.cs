@@ -25,6 +25,8 @@ namespace Advantage.Tests
                 Assert.Equal("9.4500 DEC", run.Do("Keys", "="));
                 Assert.Equal("-9.4500 DEC", run.Do("ArithPad", "KeyToggleSign"));
                 Assert.Equal("-4.4500 DEC", run.Do("Keys", "+8~5="));
+                Assert.Equal("-1.7977X308 DEC", run.Do("Keys", "~1ge300*1e300="));
+                Assert.Equal("7|3", run.Do("ArithWithNoUnit"));
             }
         }
     }
@@ -76,6 +78,24 @@ namespace Advantage.Tests
                 run.Do("Key", Keys.F12);
                 run.Do("UnitsClickDisplay", "fisCheckRectangle");
                 Assert.Equal("1:45:0 H:M:S", run.Do("ArithShown"));
+                run.Do("Keys", "~1.99995");
+                run.Do("Key", Keys.F12);
+                run.Do("UnitsClickDisplay", "fisCheckRectangle");
+                Assert.Equal("1:59:59 H:M:S", run.Do("ArithShown"));
+                run.Do("Keys", "~1.53125g");
+                run.Do("Key", Keys.F1);
+                run.Do("Keys", "=");
+                run.Do("UnitsClickDisplay", "fisCheckRectangle");
+                Assert.Equal("-1' 6-3/8\"", run.Do("ArithShown"));
+                run.Do("Keys", "~3g");
+                run.Do("Key", Keys.F1);
+                run.Do("Keys", "/2");
+                run.Do("UnitsClickDisplay", "uDropDownRectangle");
+                run.Do("UnitsSelectUnit", "Number", "DEC");
+                run.Do("Keys", "=");
+                run.Do("UnitsClickDisplay", "fisCheckRectangle");
+                Assert.Equal("-1' 6\"", run.Do("ArithShown"));
+                Assert.Equal(0f, run.Do("ArithDrawWrapped", ""));
 
                 run.Program.Post("Menu", "File", "Default Decimal Display...");
                 run.Program.OnForm("Default Decimal Display", "ArithDialog", "rbDegreesOther", null, 0);
@@ -119,10 +139,31 @@ namespace Advantage.Tests
             return keypad.Focus() && keypad.Focused;
         }
 
+        /// <summary>Adds a value with no unit (as a cleared memory slot holds) to 5, and subtracts it.</summary>
+        public static string ArithWithNoUnit()
+        {
+            DimensionalValue five = new DimensionalValue(5, App.Settings.GetDefaultUnit(), false);
+            DimensionalValue noUnit = new DimensionalValue(2, null, false);
+            return DimensionalMath.Add(five, noUnit).SIValue + "|" + DimensionalMath.Subtract(five, noUnit).SIValue;
+        }
+
+        /// <summary>Draws text with word wrap as the dialogs do; gives the height drawn.</summary>
+        public static float ArithDrawWrapped(string text)
+        {
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(100, 40))
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
+                return DrawText.DrawString(g, text, App.Fonts.Regular9, App.Brushes.Black, new System.Drawing.Rectangle(0, 0, 100, 40),
+                    Valsara.Advantage.Enums.ContentAlignment.TopLeft, true, false);
+        }
+
         public static string ArithXY() { return Steps.X() + "|" + Steps.Y(); }
 
-        /// <summary>The X value as the display writes it out (fractions, D.M.S, H:M:S).</summary>
-        public static string ArithShown() { return DrawValue.CleanupDisplayText(App.MainDisplay.XValue); }
+        /// <summary>The X value as the display writes it out (fractions, D.M.S, H:M:S), and its remainder if any.</summary>
+        public static string ArithShown()
+        {
+            DimensionalValue x = App.MainDisplay.XValue;
+            return DrawValue.CleanupDisplayText(x) + (x.Remainder == null ? "" : " REM " + DrawValue.CleanupDisplayText(x.Remainder));
+        }
 
         /// <summary>In an options dialog: clicks a radio button, sets a number box if named, and closes it.</summary>
         public static void ArithDialog(Form dialog, string radio, string number, int value)

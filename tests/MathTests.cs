@@ -1,3 +1,5 @@
+using Valsara.Advantage;
+using Valsara.Advantage.Controls;
 using Valsara.Advantage.Enums;
 using Xunit;
 
@@ -26,6 +28,8 @@ namespace Advantage.Tests
                 Assert.Equal("120.0000 DEC", run.Do("MathKey", KeyCommands.KeyFactorial));
                 Assert.Equal("1.2000 DEC", run.Do("MathMainKey", KeyCommands.KeyPercent));
                 Assert.Equal("3.1416 DEC", run.Do("MathMainKey", KeyCommands.KeyPI));
+                Assert.Equal(2.0, run.Do("MathMod", 5.0, 3.0));
+                Assert.Equal("4.0000 DEC", run.Do("MathMiniMathKey", 2.0, KeyCommands.KeySquare));
             }
         }
 
@@ -65,6 +69,25 @@ namespace Advantage.Tests
         {
             UnitSteps.Press((System.Windows.Forms.Control)Steps.Field(Valsara.Advantage.App.MainForm, "mainKeypad"), key);
             return Steps.X();
+        }
+
+        public static double MathMod(double a, double b)
+        {
+            UnitDefinition number = Valsara.Advantage.App.Settings.GetDefaultUnit();
+            return DimensionalMath.MOD(new DimensionalValue(a, number, false), new DimensionalValue(b, number, false)).CurrentValue;
+        }
+
+        /// <summary>Builds a keypad of the MiniMath kind, enters x and presses a key on it.</summary>
+        public static string MathMiniMathKey(double x, KeyCommands key)
+        {
+            using (System.Windows.Forms.Panel parent = new System.Windows.Forms.Panel { Width = 203 })
+            {
+                CalcImageKeypad keypad = new CalcImageKeypad(parent, KeypadIndex.MiniMath, 0, 0);
+                keypad.KeypadKeyPressed += (sender, e) => Steps.Call(Valsara.Advantage.App.MainForm, "ImageKeypadKeyPressed", sender, e);
+                Steps.Keys("~" + x);
+                UnitSteps.Press(keypad, key);
+                return Steps.X();
+            }
         }
 
         /// <summary>Presses Escape in a dialog.</summary>

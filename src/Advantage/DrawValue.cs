@@ -346,7 +346,7 @@ namespace Valsara.Advantage
                 float num7 = width1 <= width2 ? width2 + 2f : width1 + 2f;
                 graphics.DrawString(strArray1[1], smallFont, brush, num5 + (num7 / 2f - width1 / 2f), bottom - 2f);
                 graphics.DrawString(strArray1[2], smallFont, brush, num5 + (num7 / 2f - width2 / 2f), bottom + 2f);
-                Pen pen = new Pen(Color.Black);
+                Pen pen = Pens.Black;
                 int points = displayRect.Height / 2 + displayRect.Top;
                 graphics.DrawLine(pen, (int) num5, points, (int) (num5 + num7), points);
                 num5 += num7;
@@ -355,7 +355,7 @@ namespace Valsara.Advantage
               {
                 if (!flag3)
                   break;
-                float left = num5 + sizeF.Width + unitSpacing;
+                float left = num5 + unitSpacing;
                 DrawValue.RenderUnits(str2, displayRect, graphics, leftJustified, left, bottom, displayFont, brush);
                 break;
               }
@@ -407,7 +407,7 @@ namespace Valsara.Advantage
               if (flag2 && editPosition == 2)
                 brush = solidBrush;
               right2 -= num5;
-              Pen pen = new Pen(Color.Black);
+              Pen pen = Pens.Black;
               int y = displayRect.Height / 2 + displayRect.Top - 1;
               graphics.DrawLine(pen, (int) right2, y, (int) (right2 + num5), y);
             }
@@ -458,6 +458,7 @@ namespace Valsara.Advantage
               {
                 flag4 = true;
                 graphics.DrawString(strArray1[1], displayFont, brush, num5, bottom);
+                sizeF = graphics.MeasureString(strArray1[1], displayFont);
                 num5 += sizeF.Width;
               }
               if (strArray1[2] != "0" | flag1)
@@ -472,7 +473,7 @@ namespace Valsara.Advantage
                 float num7 = width1 <= width2 ? width2 + 2f : width1 + 2f;
                 graphics.DrawString(strArray1[2], smallFont, brush, num5 + (num7 / 2f - width1 / 2f), bottom - 3f);
                 graphics.DrawString(strArray1[3], smallFont, brush, num5 + (num7 / 2f - width2 / 2f), bottom + 3f);
-                Pen pen = new Pen(Color.Black);
+                Pen pen = Pens.Black;
                 int points = displayRect.Height / 2 + displayRect.Top;
                 graphics.DrawLine(pen, (int) num5, points, (int) (num5 + num7), points);
                 num5 += num7;
@@ -522,7 +523,7 @@ namespace Valsara.Advantage
               if (flag2 && editPosition == 3)
                 brush = solidBrush;
               right3 -= num5;
-              Pen pen = new Pen(Color.Black);
+              Pen pen = Pens.Black;
               int y = displayRect.Height / 2 + displayRect.Top - 1;
               graphics.DrawLine(pen, (int) right3, y, (int) (right3 + num5), y);
             }
@@ -565,8 +566,9 @@ namespace Valsara.Advantage
               }
               if (num4 > 15 && str1.Length > 14)
               {
-                num1 = DrawText.DrawString(graphics, str1,
-                  new Font("Tahoma", (float)(checked(num4 - 3)), displayFont.Style), brush, displayRect, ContentAlignment.MiddleRight, false, false);
+                using (Font font2 = new Font("Tahoma", (float)(checked(num4 - 3)), displayFont.Style))
+                  num1 = DrawText.DrawString(graphics, str1,
+                    font2, brush, displayRect, ContentAlignment.MiddleRight, false, false);
                 break;
               }
               else
@@ -608,6 +610,8 @@ namespace Valsara.Advantage
               break;
             }
         }
+        if (font1 != displayFont)
+          font1.Dispose();
       }
       catch
       {

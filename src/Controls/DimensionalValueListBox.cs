@@ -522,6 +522,8 @@ namespace Valsara.Advantage.Controls
 							foreach (DimensionalValue value in Items)
 							{
 								value.ResetValue(true);
+								value.Editable = false;
+								value.UnitDefinition = null;
 							}
 						}
 

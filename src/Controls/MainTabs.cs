@@ -226,7 +226,7 @@ namespace Valsara.Advantage.Controls
 
 		protected override void OnMouseDown(System.Windows.Forms.MouseEventArgs e)
 		{			
-			if (e.X > visibleWidth)
+			if (e.X >= visibleWidth)
 			{
 				// clicked outside all tabs
 				return;
@@ -313,6 +313,7 @@ namespace Valsara.Advantage.Controls
 
 		private void DrawTabImages()
 		{
+			if (bitmap != null) { bitmap.Dispose(); bitmapSelected.Dispose(); }
 			bitmap = new Bitmap(this.Width, this.Height);
 			Graphics g = Graphics.FromImage(bitmap);
 
@@ -365,7 +366,7 @@ namespace Valsara.Advantage.Controls
 				dest = new Rectangle(visibleTabCount * tabWidth - 2, 19, 2, 1);
 				g.DrawImage(tabBitmap, dest, src, GraphicsUnit.Pixel);
 				
-				Pen p = new Pen(Color.Black);
+				Pen p = Pens.Black;
 			
 				// Draw our little black popup arrow
 				bitmap.SetPixel(visibleWidth - 8, 8, Color.Black);
@@ -408,7 +409,7 @@ namespace Valsara.Advantage.Controls
 				dest = new Rectangle(visibleTabCount * tabWidth - 3, tabHeight - 5, 5, 5);
 				gs.DrawImage(tabBitmap, dest, src, GraphicsUnit.Pixel);
 			
-				Pen p = new Pen(Color.Black);
+				Pen p = Pens.Black;
 			
 				// Draw our little black popup arrow graphic
 				bitmapSelected.SetPixel(visibleWidth - 8, 8, Color.Black);
@@ -425,7 +426,7 @@ namespace Valsara.Advantage.Controls
 				Bitmap b = Names.GetMainTabBitmap(tabTypes[i]);
 
 				int y = (tabHeight - b.Height - 1) / 2;
-				int x = (int)(i * tabWidth + Math.Ceiling((double)((tabWidth - b.Width) / 2)) + 1);
+				int x = (int)(i * tabWidth + Math.Ceiling((double)(tabWidth - b.Width) / 2) + 1);
 
 				g.DrawImage(b, 
 					new Rectangle(x, y, b.Width, b.Height), 

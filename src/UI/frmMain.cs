@@ -2411,6 +2411,7 @@ namespace Valsara.Advantage.Forms
             }
             else
             {
+               c.KeyUp -= new KeyEventHandler(this.ProcessKeyUp);
                c.KeyUp += new KeyEventHandler(this.ProcessKeyUp);
             }
          }
@@ -2816,7 +2817,7 @@ namespace Valsara.Advantage.Forms
 
       private void dialogPanel_Paint(object sender, PaintEventArgs e)
       {
-         e.Graphics.DrawRectangle(new Pen(System.Drawing.Color.Black), 0, 0, dialogPanel.Width - 1, dialogPanel.Height - 1);
+         e.Graphics.DrawRectangle(Pens.Black, 0, 0, dialogPanel.Width - 1, dialogPanel.Height - 1);
       }
 
       private void HidePanelDialog()
@@ -3113,7 +3114,7 @@ namespace Valsara.Advantage.Forms
          {
             try
             {
-               if (i < App.maxCalcStackSize)
+               if (i <= App.maxCalcStackSize)
                {
                   DimensionalValue dv = (DimensionalValue)App.stackValues[i-1];
                   if ((dv != null) && (dv.UnitDefinition != null))

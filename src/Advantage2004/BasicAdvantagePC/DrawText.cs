@@ -83,7 +83,8 @@ namespace Valsara.Advantage
 			{
 				this.TextWords.Add(word);
 				this.Size.Width += word.Size.Width + spaceWidth;
-				this.Size.Height = word.Size.Height;
+				if (word.Size.Height > this.Size.Height)
+					this.Size.Height = word.Size.Height;
 			}
 		}
 
@@ -334,7 +335,7 @@ namespace Valsara.Advantage
 			{
 				ArrayList lines = ParseTextLines(s, g, font, smallFont, rect.Width, wordWrap, spaceWidth);
 				float SubOffset = ((TextLine)lines[0]).Size.Height + 1;
-				fullHeight = (lines.Count * (SubOffset + 2)) - 2;
+				fullHeight = lines.Count * SubOffset;
 
 				switch (align)
 				{
@@ -422,7 +423,7 @@ namespace Valsara.Advantage
 				if (wordWrap)
 				{
 					ArrayList lines = ParseTextLines(s, g, font, rect.Width);
-					fullHeight = ((TextLineSimple)lines[0]).Size.Height * lines.Count;
+					fullHeight = (lines.Count > 0) ? ((TextLineSimple)lines[0]).Size.Height * lines.Count : 0;
 
 					switch (align)
 					{

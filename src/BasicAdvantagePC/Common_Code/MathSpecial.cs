@@ -30,12 +30,12 @@ namespace Valsara.Advantage
             }
             else if (number > 0)
             {
-                number = number + 0.0001;
+                number = number + 0.000000001;
                 return Math.Floor(number);
             }
             else
             {
-                number = number - 0.0001;
+                number = number - 0.000000001;
                 return Math.Ceiling(number);
             }
         }
@@ -629,9 +629,9 @@ namespace Valsara.Advantage
                 fractionDenominator = Convert.ToInt32(di);
             }
 
-            if (n < 0)
+            if (n < 0 || t < 0)
             {
-                return "-" + inchWhole.ToString() + App.NumberDecimalSeparator + t.ToString() +
+                return "-" + System.Math.Abs(inchWhole).ToString() + App.NumberDecimalSeparator + System.Math.Abs(t).ToString() +
                     App.NumberDecimalSeparator + System.Math.Abs(n).ToString() + App.NumberDecimalSeparator + di.ToString();
             }
             else
@@ -870,8 +870,8 @@ namespace Valsara.Advantage
 
             string work = CompleteDecimalDelimitedString(feetInchesFractionString, 3);
             string[] rd = work.Split(App.NumberDecimalSeparator.ToCharArray());
-            bool neg = (rd[0] == (App.NegativeSign + "0"));   //added for code that treats "-0" as "-0.0000"
-            n = n + Convert.ToDouble(rd[0]) + Convert.ToDouble(rd[1]) / 12;
+            bool neg = rd[0].StartsWith(App.NegativeSign);   //added for code that treats "-0" as "-0.0000"; the sign is for feet, inches and fraction
+            n = n + Math.Abs(Convert.ToDouble(rd[0])) + Convert.ToDouble(rd[1]) / 12;
 
             double num1 = Convert.ToDouble(rd[2]);
             if (num1 != 0)

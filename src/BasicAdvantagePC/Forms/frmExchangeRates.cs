@@ -120,7 +120,7 @@ namespace Valsara.Advantage.Forms {
 
                 Graphics g = this.CreateGraphics();
                 g.FillRectangle(App.Brushes.White, 3, 272, 155, 19);
-                this.CreateGraphics().DrawString("Last update: " + (App.Settings.LastExchangeRateUpdateDate == DateTime.MinValue ? "none" : App.Settings.LastExchangeRateUpdateDate.ToShortDateString()), App.Fonts.Regular9, App.Brushes.Black, 3, 272);
+                g.DrawString("Last update: " + (App.Settings.LastExchangeRateUpdateDate == DateTime.MinValue ? "none" : App.Settings.LastExchangeRateUpdateDate.ToShortDateString()), App.Fonts.Regular9, App.Brushes.Black, 3, 272);
 
                 MessageBox.Show("Exchange rate update is complete.", "Update Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 g.Dispose();

@@ -545,7 +545,7 @@ namespace Valsara.Advantage.Controls
 								name = name.Substring(0, 8);
 							}
 					
-							DrawText.DrawString(graphics, name, App.Fonts.UnitButton, App.Brushes.Black, 
+							DrawText.DrawString(graphics, name, App.Fonts.UnitButtonSmall, App.Brushes.Black, 
 								stringSize, ContentAlignment.MiddleCenter, false, true);
 						}
 						else
@@ -824,6 +824,7 @@ namespace Valsara.Advantage.Controls
 					break;
 				
 				case KeypadIndex.Math1:
+				case KeypadIndex.MiniMath:
 					makeKeypadImage  = new DrawKeypad(203, 59, 1, Color.FromArgb(255, 247, 213), Color.White, 
 						Color.FromArgb(100, 100, 100), true, 0, Color.White);	
 					makeKeypadImage.DrawButton("x^2^", 3, 3, 37, 16, Color.Black, Color.Yellow, false);
@@ -909,6 +910,8 @@ namespace Valsara.Advantage.Controls
 			//set KeypadImage and KeypadPressed image to be what DrawKeypad returns
 			if(makeKeypadImage != null)
 			{
+				if(kpImage != null) kpImage.Dispose();
+				if(kpPressed != null) kpPressed.Dispose();
 				kpImage = makeKeypadImage.KeypadBitmap;
 				kpPressed = makeKeypadImage.KeypadPressedBitmap;
 				makeKeypadImage.Dispose();
