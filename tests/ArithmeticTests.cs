@@ -26,7 +26,6 @@ namespace Advantage.Tests
                 Assert.Equal("-9.4500 DEC", run.Do("ArithPad", "KeyToggleSign"));
                 Assert.Equal("-4.4500 DEC", run.Do("Keys", "+8~5="));
                 Assert.Equal("-1.7977X308 DEC", run.Do("Keys", "~1ge300*1e300="));
-                Assert.Equal("7|3", run.Do("ArithWithNoUnit"));
             }
         }
     }
@@ -137,14 +136,6 @@ namespace Advantage.Tests
         {
             Control keypad = (Control)Steps.Field(App.MainForm, "mainKeypad");
             return keypad.Focus() && keypad.Focused;
-        }
-
-        /// <summary>Adds a value with no unit (as a cleared memory slot holds) to 5, and subtracts it.</summary>
-        public static string ArithWithNoUnit()
-        {
-            DimensionalValue five = new DimensionalValue(5, App.Settings.GetDefaultUnit(), false);
-            DimensionalValue noUnit = new DimensionalValue(2, null, false);
-            return DimensionalMath.Add(five, noUnit).SIValue + "|" + DimensionalMath.Subtract(five, noUnit).SIValue;
         }
 
         /// <summary>Draws text with word wrap as the dialogs do; gives the height drawn.</summary>

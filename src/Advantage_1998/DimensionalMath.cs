@@ -81,8 +81,8 @@ namespace Valsara.Advantage
 			}
 
 			// feet/inches
-			if (sum.UnitDefinition == null || (sum.UnitDefinition.Symbol != "ft" && 
-				sum.UnitDefinition.Symbol != "in"))
+			if (sum.UnitDefinition.Symbol != "ft" && 
+				sum.UnitDefinition.Symbol != "in")
 			{			
 				if (a.fractionDenominator == b.fractionDenominator)
 					sum.fractionDenominator = a.fractionDenominator;
@@ -138,8 +138,8 @@ namespace Valsara.Advantage
 			}
 
 			// feet/inches
-			if (diff.UnitDefinition == null || (diff.UnitDefinition.Symbol != "ft" && 
-				diff.UnitDefinition.Symbol != "in"))
+			if (diff.UnitDefinition.Symbol != "ft" && 
+				diff.UnitDefinition.Symbol != "in")
 			{
 				if (a.fractionDenominator == b.fractionDenominator)
 					diff.fractionDenominator = a.fractionDenominator;
