@@ -1,0 +1,9 @@
+namespace Valsara.Advantage.Controls
+{
+	public class dumbyMiniTabs
+	{
+		public dumbyMiniTabs()
+		{
+		}
+	}
+}
