@@ -39,13 +39,13 @@ namespace Valsara.Advantage
 
     public static string ConvertDecimalDelimitedToNumberFraction(string[] parts, ref int fractionDenominator)
     {
-      string str1 = "";
-      string str2;
+      string result = "";
+      string wholeNumber;
       string numerator;
       string denominator;
       if (parts.Length > 3)
       {
-        str2 = parts[1];
+        wholeNumber = parts[1];
         numerator = parts[2];
         if (numerator.Substring(0, 1) == App.NegativeSign)
         {
@@ -57,37 +57,37 @@ namespace Valsara.Advantage
       }
       else
       {
-        str2 = parts[0];
+        wholeNumber = parts[0];
         numerator = parts[1];
         denominator = parts[2];
       }
-      bool flag = parts.Length > 3 && !App.Settings.RemoveZeroInches;
-      if (str2 != "0" && str2 != App.NegativeSign + "0" || flag)
-        str1 = str2;
+      bool keepZeroInches = parts.Length > 3 && !App.Settings.RemoveZeroInches;
+      if (wholeNumber != "0" && wholeNumber != App.NegativeSign + "0" || keepZeroInches)
+        result = wholeNumber;
       if (numerator != "0")
       {
-        if (str1 != "")
-          str1 += "-";
-        string str3 = str1 + numerator + "/";
-        str1 = !(denominator != "0") ? str3 + fractionDenominator.ToString().Trim() : str3 + denominator;
+        if (result != "")
+          result += "-";
+        string fractionText = result + numerator + "/";
+        result = !(denominator != "0") ? fractionText + fractionDenominator.ToString().Trim() : fractionText + denominator;
       }
-      if (str2 == App.NegativeSign + "0")
-        str1 = "-" + str1;
+      if (wholeNumber == App.NegativeSign + "0")
+        result = "-" + result;
       if (parts.Length > 3)
       {
         if (parts[0] == App.NegativeSign + "0")
-          str1 = App.NegativeSign + str1;
+          result = App.NegativeSign + result;
         else
         {
-          if (str1.Length > 0)
-            str1 = " " + str1;
+          if (result.Length > 0)
+            result = " " + result;
           if (parts[0] != "0")
-            str1 = parts[0] + "'" + str1;
+            result = parts[0] + "'" + result;
         }
       }
-      if (str1 == "")
-        str1 = "0";
-      return str1;
+      if (result == "")
+        result = "0";
+      return result;
     }
 
     public static string ConvertDecimalDelimitedToFeetInchFraction(string[] parts, ref int fractionDenominator)
@@ -115,30 +115,30 @@ namespace Valsara.Advantage
 
     public static float RenderDimensionalValue(string labelText, DimensionalValue dv, Rectangle displayRect, Graphics graphics, bool drawUnits, bool leftJustified, bool fractionDisplay, Font displayFont, SolidBrush brush, bool wordWrap)
     {
-      float num1 = 0.0f;
+      float renderedWidth = 0.0f;
       try
       {
-        int num2 = 0;
-        string str1 = labelText + dv.ToString();
-        if (str1 == "REM: 0.0.1000" || str1 == "REM: 0.0.0.1000")
+        int renderMode = 0;
+        string valueText = labelText + dv.ToString();
+        if (valueText == "REM: 0.0.1000" || valueText == "REM: 0.0.0.1000")
           return 0.0f;
-        string str2 = "";
-        string str3 = "";
+        string unitSymbol = "";
+        string lowerSymbol = "";
         if (dv.UnitDefinition != null)
         {
-          str2 = dv.UnitSymbol;
-          str3 = dv.UnitDefinition.Symbol.ToLower();
+          unitSymbol = dv.UnitSymbol;
+          lowerSymbol = dv.UnitDefinition.Symbol.ToLower();
         }
         else if (dv.SIValue == 0.0)
-          str1 = "";
-        string str4 = str2.Replace("^", "");
-        string[] strArray1 = str1.Split(App.NumberDecimalSeparator.ToCharArray());
-        string str5 = "×10";
-        bool flag1 = dv.Editable;
-        if (flag1)
+          valueText = "";
+        string plainUnitSymbol = unitSymbol.Replace("^", "");
+        string[] parts = valueText.Split(App.NumberDecimalSeparator.ToCharArray());
+        string timesTen = "×10";
+        bool editable = dv.Editable;
+        if (editable)
           brush = App.Brushes.Blue;
-        bool flag2 = false;
-        switch (str3)
+        bool showEditPosition = false;
+        switch (lowerSymbol)
         {
           case "bin":
           case "hex":
@@ -149,26 +149,24 @@ namespace Valsara.Advantage
             {
               if (dv.DisplayAsDecimal)
               {
-                if (str1.IndexOf("X") > 0)
+                if (valueText.IndexOf("X") > 0)
                 {
-                  if (flag1)
+                  if (editable)
                   {
-                    num2 = 1;
-                    string str8 = str1;
-                    char[] chArray = new char[1] { 'X' };
-                    strArray1 = str8.Split(chArray);
+                    renderMode = 1;
+                    parts = valueText.Split('X');
                   }
                   else
                   {
-                    str1 = str1.Replace("X", "X^") + "^";
-                    str1 = str1.Replace("X", str5);
+                    valueText = valueText.Replace("X", "X^") + "^";
+                    valueText = valueText.Replace("X", timesTen);
                   }
                 }
               }
               else
               {
-                flag2 = flag1;
-                switch (str3)
+                showEditPosition = editable;
+                switch (lowerSymbol)
                 {
                   case "deg":
                     break;
@@ -177,10 +175,10 @@ namespace Valsara.Advantage
                   case "s":
                     if (App.Settings.DisplayMillisecondsOnTimeValues)
                     {
-                      int stringValue = str1.LastIndexOf(App.NumberDecimalSeparator);
-                      if (stringValue > 1)
+                      int lastSeparatorIndex = valueText.LastIndexOf(App.NumberDecimalSeparator);
+                      if (lastSeparatorIndex > 1)
                       {
-                        str1 = str1.Substring(0, stringValue).Replace(App.NumberDecimalSeparator, ":") + str1.Substring(stringValue);
+                        valueText = valueText.Substring(0, lastSeparatorIndex).Replace(App.NumberDecimalSeparator, ":") + valueText.Substring(lastSeparatorIndex);
                         break;
                       }
                       else
@@ -188,32 +186,32 @@ namespace Valsara.Advantage
                     }
                     else
                     {
-                      str1 = str1.Replace(App.NumberDecimalSeparator, ":");
+                      valueText = valueText.Replace(App.NumberDecimalSeparator, ":");
                       break;
                     }
                   case "in":
-                    if (fractionDisplay && ((flag1 || dv.DisplayAsDecimal) || !(str1.Substring(0, 4) == "0" + App.NumberDecimalSeparator + "0" + App.NumberDecimalSeparator)))
+                    if (fractionDisplay && ((editable || dv.DisplayAsDecimal) || !(valueText.Substring(0, 4) == "0" + App.NumberDecimalSeparator + "0" + App.NumberDecimalSeparator)))
                     {
-                      num2 = 3;
+                      renderMode = 3;
                       break;
                     }
-                    str1 = DrawValue.ConvertDecimalDelimitedToFeetInchFraction(strArray1, ref dv.fd);
+                    valueText = DrawValue.ConvertDecimalDelimitedToFeetInchFraction(parts, ref dv.fd);
                     break;
                   case "ft":
-                    if (fractionDisplay && (flag1 || dv.DisplayAsDecimal || !(str1.Substring(1, 5) == App.NumberDecimalSeparator + "0" + App.NumberDecimalSeparator + "0" + App.NumberDecimalSeparator)))
+                    if (fractionDisplay && (editable || dv.DisplayAsDecimal || !(valueText.Substring(1, 5) == App.NumberDecimalSeparator + "0" + App.NumberDecimalSeparator + "0" + App.NumberDecimalSeparator)))
                     {
-                      num2 = 4;
+                      renderMode = 4;
                       break;
                     }
-                    str1 = DrawValue.ConvertDecimalDelimitedToFeetInchFraction(strArray1, ref dv.fd);
+                    valueText = DrawValue.ConvertDecimalDelimitedToFeetInchFraction(parts, ref dv.fd);
                     break;
                   default:
-                    if (fractionDisplay && ((flag1 || dv.DisplayAsDecimal) || !(str1.Substring(0, 4) == "0" + App.NumberDecimalSeparator + "0" + App.NumberDecimalSeparator)))
+                    if (fractionDisplay && ((editable || dv.DisplayAsDecimal) || !(valueText.Substring(0, 4) == "0" + App.NumberDecimalSeparator + "0" + App.NumberDecimalSeparator)))
                     {
-                      num2 = 2;
+                      renderMode = 2;
                       break;
                     }
-                    str1 = DrawValue.ConvertDecimalDelimitedToNumberFraction(strArray1, ref dv.fd);
+                    valueText = DrawValue.ConvertDecimalDelimitedToNumberFraction(parts, ref dv.fd);
                     break;
                 }
               }
@@ -222,467 +220,462 @@ namespace Valsara.Advantage
         }
         if (labelText.Length > 0)
         {
-          if (str1.IndexOf(labelText + "0'") >= 0)
+          if (valueText.IndexOf(labelText + "0'") >= 0)
           {
-            str1 = str1.Replace(labelText + "0'", labelText);
-            if (str1.IndexOf(labelText + " 0-") >= 0)
-              str1 = str1.Replace(labelText + " 0-", labelText);
+            valueText = valueText.Replace(labelText + "0'", labelText);
+            if (valueText.IndexOf(labelText + " 0-") >= 0)
+              valueText = valueText.Replace(labelText + " 0-", labelText);
           }
           else
           {
-            if (str1.IndexOf(labelText + "0-") >= 0)
-              str1 = str1.Replace(labelText + "0-", labelText);
-            else if (str1.IndexOf(labelText + "0") >= 0)
-              str1 = str1.Replace(labelText + "0", labelText);
-            else if (str1.IndexOf(labelText + " 0-") >= 0)
-              str1 = str1.Replace(labelText + " 0-", labelText);
+            if (valueText.IndexOf(labelText + "0-") >= 0)
+              valueText = valueText.Replace(labelText + "0-", labelText);
+            else if (valueText.IndexOf(labelText + "0") >= 0)
+              valueText = valueText.Replace(labelText + "0", labelText);
+            else if (valueText.IndexOf(labelText + " 0-") >= 0)
+              valueText = valueText.Replace(labelText + " 0-", labelText);
           }
         }
         int unitSpacing = 3;
         SizeF sizeF = graphics.MeasureString("9", displayFont);
-        float num3 = (displayRect.Height - sizeF.Height) / 2f;
-        bool flag3 = true;
-        SolidBrush solidBrush = brush;
-        switch (str3)
+        float verticalMargin = (displayRect.Height - sizeF.Height) / 2f;
+        bool showUnits = true;
+        SolidBrush normalBrush = brush;
+        switch (lowerSymbol)
         {
           case "dec":
-            flag3 = false;
+            showUnits = false;
             break;
           case "ft":
           case "in":
-            flag3 = dv.DisplayAsDecimal;
+            showUnits = dv.DisplayAsDecimal;
             break;
         }
         int editPosition = dv.EditPosition;
-        int num4 = (int) displayFont.SizeInPoints;
-        Font font1 = num4 <= 15 || str1.Length <= 11 ? displayFont : new Font("Tahoma", (float) (num4 - 3), displayFont.Style);
-        Font smallFont = DrawText.GetSmallFont(font1);
-        switch (num2)
+        int fontPoints = (int) displayFont.SizeInPoints;
+        Font valueFont = fontPoints <= 15 || valueText.Length <= 11 ? displayFont : new Font("Tahoma", fontPoints - 3, displayFont.Style);
+        Font smallFont = DrawText.GetSmallFont(valueFont);
+        switch (renderMode)
         {
           case 1:
             if (leftJustified)
             {
-              string svalue1 = strArray1[0];
-              sizeF = graphics.MeasureString(svalue1, displayFont);
-              float bottom = (displayRect.Bottom - sizeF.Height - num3);
-              graphics.DrawString(svalue1, displayFont, brush, displayRect.Left, bottom);
-              float num5 = displayRect.Left + sizeF.Width;
-              sizeF = graphics.MeasureString(str5, displayFont);
-              graphics.DrawString(str5, displayFont, brush, num5, bottom);
-              float x = num5 + sizeF.Width;
-              string str6 = strArray1[1];
-              sizeF = graphics.MeasureString(str6, smallFont);
-              graphics.DrawString(str6, smallFont, brush, x, bottom);
-              if (!drawUnits || !flag3)
+              string mantissa = parts[0];
+              sizeF = graphics.MeasureString(mantissa, displayFont);
+              float bottom = (displayRect.Bottom - sizeF.Height - verticalMargin);
+              graphics.DrawString(mantissa, displayFont, brush, displayRect.Left, bottom);
+              float timesTenX = displayRect.Left + sizeF.Width;
+              sizeF = graphics.MeasureString(timesTen, displayFont);
+              graphics.DrawString(timesTen, displayFont, brush, timesTenX, bottom);
+              float exponentX = timesTenX + sizeF.Width;
+              string exponent = parts[1];
+              sizeF = graphics.MeasureString(exponent, smallFont);
+              graphics.DrawString(exponent, smallFont, brush, exponentX, bottom);
+              if (!drawUnits || !showUnits)
                 break;
-              float left = x + sizeF.Width + unitSpacing;
-              DrawValue.RenderUnits(str2, displayRect, graphics, leftJustified, left, bottom, displayFont, brush);
+              float left = exponentX + sizeF.Width + unitSpacing;
+              DrawValue.RenderUnits(unitSymbol, displayRect, graphics, leftJustified, left, bottom, displayFont, brush);
               break;
             }
-            float right = displayRect.Right;
-            sizeF = graphics.MeasureString(str4, font1);
-            float bottom1 = (displayRect.Bottom - sizeF.Height - num3);
-            if (drawUnits && flag3 && str2.Length > 0)
+            float scientificRight = displayRect.Right;
+            sizeF = graphics.MeasureString(plainUnitSymbol, valueFont);
+            float scientificBottom = (displayRect.Bottom - sizeF.Height - verticalMargin);
+            if (drawUnits && showUnits && unitSymbol.Length > 0)
             {
-              right -= sizeF.Width;
-              DrawValue.RenderUnits(str2, displayRect, graphics, leftJustified, right, bottom1, font1, brush);
-              right -= (unitSpacing);
+              scientificRight -= sizeF.Width;
+              DrawValue.RenderUnits(unitSymbol, displayRect, graphics, leftJustified, scientificRight, scientificBottom, valueFont, brush);
+              scientificRight -= (unitSpacing);
             }
-            sizeF = graphics.MeasureString(strArray1[1], smallFont);
-            float left1 = (right - sizeF.Width);
-            graphics.DrawString(strArray1[1], smallFont, brush, left1, bottom1);
-            sizeF = graphics.MeasureString(str5, font1);
-            float unitSpacing1 = left1 - (sizeF.Width - 4f);
-            graphics.DrawString(str5, font1, brush, unitSpacing1, bottom1);
-            sizeF = graphics.MeasureString(strArray1[0], font1);
-            double num6;
-            if (font1.SizeInPoints <= 9.0)
+            sizeF = graphics.MeasureString(parts[1], smallFont);
+            float exponentLeft = (scientificRight - sizeF.Width);
+            graphics.DrawString(parts[1], smallFont, brush, exponentLeft, scientificBottom);
+            sizeF = graphics.MeasureString(timesTen, valueFont);
+            float timesTenLeft = exponentLeft - (sizeF.Width - 4f);
+            graphics.DrawString(timesTen, valueFont, brush, timesTenLeft, scientificBottom);
+            sizeF = graphics.MeasureString(parts[0], valueFont);
+            float mantissaLeft;
+            if (valueFont.SizeInPoints <= 9.0)
             {
-              num6 = (double) (unitSpacing1 - (sizeF.Width - 2f));
+              mantissaLeft = timesTenLeft - (sizeF.Width - 2f);
             }
             else
             {
-              unitSpacing1 -= sizeF.Width - 5f;
-              num6 = unitSpacing1;
+              timesTenLeft -= sizeF.Width - 5f;
+              mantissaLeft = timesTenLeft;
             }
-            float right1 = (float) num6;
-            graphics.DrawString(strArray1[0], font1, brush, right1, bottom1);
+            graphics.DrawString(parts[0], valueFont, brush, mantissaLeft, scientificBottom);
             break;
           case 2:
           case 3:
             if (leftJustified)
             {
-              if (strArray1[1].Substring(0, 1) == App.NegativeSign)
+              if (parts[1].Substring(0, 1) == App.NegativeSign)
               {
-                strArray1[1] = Convert.ToString(Math.Abs(Convert.ToInt32(strArray1[1])));
-                strArray1[0] = App.NegativeSign + "0";
+                parts[1] = Convert.ToString(Math.Abs(Convert.ToInt32(parts[1])));
+                parts[0] = App.NegativeSign + "0";
               }
-              float num5 = displayRect.Left;
-              sizeF = graphics.MeasureString(strArray1[0], displayFont);
-              float bottom = (displayRect.Bottom - sizeF.Height - num3);
-              if (flag1)
+              float x = displayRect.Left;
+              sizeF = graphics.MeasureString(parts[0], displayFont);
+              float bottom = (displayRect.Bottom - sizeF.Height - verticalMargin);
+              if (editable)
               {
-                graphics.DrawString(strArray1[0], displayFont, brush, num5, bottom);
-                num5 += sizeF.Width;
+                graphics.DrawString(parts[0], displayFont, brush, x, bottom);
+                x += sizeF.Width;
               }
-              else if (strArray1[0] == App.NegativeSign + "0")
+              else if (parts[0] == App.NegativeSign + "0")
               {
-                graphics.DrawString(App.NegativeSign, displayFont, brush, num5, bottom);
-                num5 += sizeF.Width;
+                graphics.DrawString(App.NegativeSign, displayFont, brush, x, bottom);
+                x += sizeF.Width;
               }
-              else if (strArray1[0] != "0")
+              else if (parts[0] != "0")
               {
-                graphics.DrawString(strArray1[0], displayFont, brush, num5, bottom);
-                num5 += sizeF.Width;
+                graphics.DrawString(parts[0], displayFont, brush, x, bottom);
+                x += sizeF.Width;
               }
-              if (strArray1[1] != "0" | flag1)
+              if (parts[1] != "0" | editable)
               {
-                if (strArray1[2] == "0")
-                  strArray1[2] = dv.fractionDenominator.ToString();
-                sizeF = graphics.MeasureString(strArray1[1], smallFont);
-                float width1 = sizeF.Width;
-                sizeF = graphics.MeasureString(strArray1[2], smallFont);
-                float width2 = sizeF.Width;
-                float num7 = width1 <= width2 ? width2 + 2f : width1 + 2f;
-                graphics.DrawString(strArray1[1], smallFont, brush, num5 + (num7 / 2f - width1 / 2f), bottom - 2f);
-                graphics.DrawString(strArray1[2], smallFont, brush, num5 + (num7 / 2f - width2 / 2f), bottom + 2f);
-                Pen pen = Pens.Black;
-                int points = displayRect.Height / 2 + displayRect.Top;
-                graphics.DrawLine(pen, (int) num5, points, (int) (num5 + num7), points);
-                num5 += num7;
+                if (parts[2] == "0")
+                  parts[2] = dv.fractionDenominator.ToString();
+                sizeF = graphics.MeasureString(parts[1], smallFont);
+                float numeratorWidth = sizeF.Width;
+                sizeF = graphics.MeasureString(parts[2], smallFont);
+                float denominatorWidth = sizeF.Width;
+                float fractionWidth = numeratorWidth <= denominatorWidth ? denominatorWidth + 2f : numeratorWidth + 2f;
+                graphics.DrawString(parts[1], smallFont, brush, x + (fractionWidth / 2f - numeratorWidth / 2f), bottom - 2f);
+                graphics.DrawString(parts[2], smallFont, brush, x + (fractionWidth / 2f - denominatorWidth / 2f), bottom + 2f);
+                int y = displayRect.Height / 2 + displayRect.Top;
+                graphics.DrawLine(Pens.Black, (int) x, y, (int) (x + fractionWidth), y);
+                x += fractionWidth;
               }
-              if (drawUnits && num2 == 2)
+              if (drawUnits && renderMode == 2)
               {
-                if (!flag3)
+                if (!showUnits)
                   break;
-                float left = num5 + unitSpacing;
-                DrawValue.RenderUnits(str2, displayRect, graphics, leftJustified, left, bottom, displayFont, brush);
+                float left = x + unitSpacing;
+                DrawValue.RenderUnits(unitSymbol, displayRect, graphics, leftJustified, left, bottom, displayFont, brush);
                 break;
               }
-              if (num2 != 3)
+              if (renderMode != 3)
                 break;
-              graphics.DrawString("\"", displayFont, brush, num5, bottom);
+              graphics.DrawString("\"", displayFont, brush, x, bottom);
               break;
             }
-            float right2 = displayRect.Right;
-            sizeF = graphics.MeasureString(str4, displayFont);
-            float bottom2 = (displayRect.Bottom - sizeF.Height - num3);
-            if (drawUnits && num2 == 2)
+            float fractionRight = displayRect.Right;
+            sizeF = graphics.MeasureString(plainUnitSymbol, displayFont);
+            float fractionBottom = (displayRect.Bottom - sizeF.Height - verticalMargin);
+            if (drawUnits && renderMode == 2)
             {
-              if (flag3)
+              if (showUnits)
               {
-                right2 -= sizeF.Width;
-                DrawValue.RenderUnits(str2, displayRect, graphics, leftJustified, right2, bottom2, displayFont, brush);
-                right2 -= (unitSpacing);
+                fractionRight -= sizeF.Width;
+                DrawValue.RenderUnits(unitSymbol, displayRect, graphics, leftJustified, fractionRight, fractionBottom, displayFont, brush);
+                fractionRight -= (unitSpacing);
               }
             }
-            else if (num2 == 3)
+            else if (renderMode == 3)
             {
               sizeF = graphics.MeasureString("\"", displayFont);
-              right2 -= (sizeF.Width);
-              graphics.DrawString("\"", displayFont, brush, right2, bottom2);
+              fractionRight -= (sizeF.Width);
+              graphics.DrawString("\"", displayFont, brush, fractionRight, fractionBottom);
             }
-            if (strArray1[1] != "0" | flag1)
+            if (parts[1] != "0" | editable)
             {
-              if (strArray1[2] == "0")
-                strArray1[2] = dv.fractionDenominator.ToString();
-              if (strArray1[1].Substring(0, 1) == App.NegativeSign)
+              if (parts[2] == "0")
+                parts[2] = dv.fractionDenominator.ToString();
+              if (parts[1].Substring(0, 1) == App.NegativeSign)
               {
-                strArray1[1] = Convert.ToString(Math.Abs(Convert.ToInt32(strArray1[1])));
-                strArray1[0] = App.NegativeSign + "0";
+                parts[1] = Convert.ToString(Math.Abs(Convert.ToInt32(parts[1])));
+                parts[0] = App.NegativeSign + "0";
               }
-              sizeF = graphics.MeasureString(strArray1[1], smallFont);
-              float width1 = sizeF.Width;
-              sizeF = graphics.MeasureString(strArray1[2], smallFont);
-              float width2 = sizeF.Width;
-              float num5 = width1 <= width2 ? width2 : width1;
-              if (flag2 && editPosition == 1)
+              sizeF = graphics.MeasureString(parts[1], smallFont);
+              float numeratorWidth = sizeF.Width;
+              sizeF = graphics.MeasureString(parts[2], smallFont);
+              float denominatorWidth = sizeF.Width;
+              float fractionWidth = numeratorWidth <= denominatorWidth ? denominatorWidth : numeratorWidth;
+              if (showEditPosition && editPosition == 1)
                 brush = App.Brushes.Red;
-              graphics.DrawString(strArray1[1], smallFont, brush, (float) (right2 - (double) num5 + ((double) num5 / 2.0 - (double) width1 / 2.0)), bottom2 - 2f);
-              if (flag2 && editPosition == 1)
-                brush = solidBrush;
-              if (flag2 && editPosition == 2)
+              graphics.DrawString(parts[1], smallFont, brush, (float) (fractionRight - (double) fractionWidth + ((double) fractionWidth / 2.0 - (double) numeratorWidth / 2.0)), fractionBottom - 2f);
+              if (showEditPosition && editPosition == 1)
+                brush = normalBrush;
+              if (showEditPosition && editPosition == 2)
                 brush = App.Brushes.Red;
-              graphics.DrawString(strArray1[2], smallFont, brush, (float) (right2 - (double) num5 + ((double) num5 / 2.0 - (double) width2 / 2.0)), (float) (displayRect.Bottom - ((double) sizeF.Height - 3.0)));
-              if (flag2 && editPosition == 2)
-                brush = solidBrush;
-              right2 -= num5;
-              Pen pen = Pens.Black;
+              graphics.DrawString(parts[2], smallFont, brush, (float) (fractionRight - (double) fractionWidth + ((double) fractionWidth / 2.0 - (double) denominatorWidth / 2.0)), (float) (displayRect.Bottom - ((double) sizeF.Height - 3.0)));
+              if (showEditPosition && editPosition == 2)
+                brush = normalBrush;
+              fractionRight -= fractionWidth;
               int y = displayRect.Height / 2 + displayRect.Top - 1;
-              graphics.DrawLine(pen, (int) right2, y, (int) (right2 + num5), y);
+              graphics.DrawLine(Pens.Black, (int) fractionRight, y, (int) (fractionRight + fractionWidth), y);
             }
-            if (flag2 && editPosition == 0)
+            if (showEditPosition && editPosition == 0)
               brush = App.Brushes.Red;
-            sizeF = graphics.MeasureString(strArray1[0], displayFont);
-            float num10 = (right2 - sizeF.Width);
-            if (flag1)
-              graphics.DrawString(strArray1[0], displayFont, brush, num10, bottom2);
-            else if (strArray1[0] == App.NegativeSign + "0")
-              graphics.DrawString(App.NegativeSign, displayFont, brush, num10, bottom2);
-            else if (strArray1[0] != "0")
-              graphics.DrawString(strArray1[0], displayFont, brush, num10, bottom2);
+            sizeF = graphics.MeasureString(parts[0], displayFont);
+            float wholeLeft = (fractionRight - sizeF.Width);
+            if (editable)
+              graphics.DrawString(parts[0], displayFont, brush, wholeLeft, fractionBottom);
+            else if (parts[0] == App.NegativeSign + "0")
+              graphics.DrawString(App.NegativeSign, displayFont, brush, wholeLeft, fractionBottom);
+            else if (parts[0] != "0")
+              graphics.DrawString(parts[0], displayFont, brush, wholeLeft, fractionBottom);
             break;
           case 4:
-            bool flag4 = false;
+            bool inchesDrawn = false;
             if (leftJustified)
             {
-              if (strArray1[1].Substring(0, 1) == App.NegativeSign)
+              if (parts[1].Substring(0, 1) == App.NegativeSign)
               {
-                strArray1[1] = Convert.ToString(Math.Abs(Convert.ToInt32(strArray1[1])));
-                strArray1[0] = App.NegativeSign + "0";
+                parts[1] = Convert.ToString(Math.Abs(Convert.ToInt32(parts[1])));
+                parts[0] = App.NegativeSign + "0";
               }
-              if (strArray1[2].Substring(0, 1) == App.NegativeSign)
+              if (parts[2].Substring(0, 1) == App.NegativeSign)
               {
-                strArray1[2] = Convert.ToString(Math.Abs(Convert.ToInt32(strArray1[2])));
-                strArray1[0] = App.NegativeSign + "0";
+                parts[2] = Convert.ToString(Math.Abs(Convert.ToInt32(parts[2])));
+                parts[0] = App.NegativeSign + "0";
               }
-              float num5 = displayRect.Left;
-              sizeF = graphics.MeasureString(strArray1[0] + "' ", displayFont);
-              float bottom = (displayRect.Bottom - sizeF.Height - num3);
-              if (flag1)
+              float x = displayRect.Left;
+              sizeF = graphics.MeasureString(parts[0] + "' ", displayFont);
+              float bottom = (displayRect.Bottom - sizeF.Height - verticalMargin);
+              if (editable)
               {
-                graphics.DrawString(strArray1[0] + "' ", displayFont, brush, num5, bottom);
-                num5 += sizeF.Width;
+                graphics.DrawString(parts[0] + "' ", displayFont, brush, x, bottom);
+                x += sizeF.Width;
               }
-              else if (strArray1[0] == App.NegativeSign + "0")
+              else if (parts[0] == App.NegativeSign + "0")
               {
-                graphics.DrawString(App.NegativeSign, displayFont, brush, num5, bottom);
-                num5 += sizeF.Width;
+                graphics.DrawString(App.NegativeSign, displayFont, brush, x, bottom);
+                x += sizeF.Width;
               }
-              else if (strArray1[0] != "0")
+              else if (parts[0] != "0")
               {
-                graphics.DrawString(strArray1[0] + "' ", displayFont, brush, num5, bottom);
-                num5 += sizeF.Width;
+                graphics.DrawString(parts[0] + "' ", displayFont, brush, x, bottom);
+                x += sizeF.Width;
               }
-              if (strArray1[1] != "0" | flag1 || !App.Settings.RemoveZeroInches)
+              if (parts[1] != "0" | editable || !App.Settings.RemoveZeroInches)
               {
-                flag4 = true;
-                graphics.DrawString(strArray1[1], displayFont, brush, num5, bottom);
-                sizeF = graphics.MeasureString(strArray1[1], displayFont);
-                num5 += sizeF.Width;
+                inchesDrawn = true;
+                graphics.DrawString(parts[1], displayFont, brush, x, bottom);
+                sizeF = graphics.MeasureString(parts[1], displayFont);
+                x += sizeF.Width;
               }
-              if (strArray1[2] != "0" | flag1)
+              if (parts[2] != "0" | editable)
               {
-                flag4 = true;
-                if (strArray1[3] == "0")
-                  strArray1[3] = dv.fractionDenominator.ToString();
-                sizeF = graphics.MeasureString(strArray1[2], smallFont);
-                float width1 = sizeF.Width;
-                sizeF = graphics.MeasureString(strArray1[3], smallFont);
-                float width2 = sizeF.Width;
-                float num7 = width1 <= width2 ? width2 + 2f : width1 + 2f;
-                graphics.DrawString(strArray1[2], smallFont, brush, num5 + (num7 / 2f - width1 / 2f), bottom - 3f);
-                graphics.DrawString(strArray1[3], smallFont, brush, num5 + (num7 / 2f - width2 / 2f), bottom + 3f);
-                Pen pen = Pens.Black;
-                int points = displayRect.Height / 2 + displayRect.Top;
-                graphics.DrawLine(pen, (int) num5, points, (int) (num5 + num7), points);
-                num5 += num7;
+                inchesDrawn = true;
+                if (parts[3] == "0")
+                  parts[3] = dv.fractionDenominator.ToString();
+                sizeF = graphics.MeasureString(parts[2], smallFont);
+                float numeratorWidth = sizeF.Width;
+                sizeF = graphics.MeasureString(parts[3], smallFont);
+                float denominatorWidth = sizeF.Width;
+                float fractionWidth = numeratorWidth <= denominatorWidth ? denominatorWidth + 2f : numeratorWidth + 2f;
+                graphics.DrawString(parts[2], smallFont, brush, x + (fractionWidth / 2f - numeratorWidth / 2f), bottom - 3f);
+                graphics.DrawString(parts[3], smallFont, brush, x + (fractionWidth / 2f - denominatorWidth / 2f), bottom + 3f);
+                int y = displayRect.Height / 2 + displayRect.Top;
+                graphics.DrawLine(Pens.Black, (int) x, y, (int) (x + fractionWidth), y);
+                x += fractionWidth;
               }
-              if (!flag4)
+              if (!inchesDrawn)
                 break;
-              graphics.DrawString("\"", displayFont, brush, num5, bottom);
+              graphics.DrawString("\"", displayFont, brush, x, bottom);
               break;
             }
-            float right3 = displayRect.Right;
-            sizeF = graphics.MeasureString(str4, displayFont);
-            float bottom3 = (displayRect.Bottom - sizeF.Height - num3);
-            if (strArray1[1] != "0" | strArray1[2] != "0" | flag1 || !App.Settings.RemoveZeroInches)
+            float feetRight = displayRect.Right;
+            sizeF = graphics.MeasureString(plainUnitSymbol, displayFont);
+            float feetBottom = (displayRect.Bottom - sizeF.Height - verticalMargin);
+            if (parts[1] != "0" | parts[2] != "0" | editable || !App.Settings.RemoveZeroInches)
             {
-              flag4 = true;
+              inchesDrawn = true;
               sizeF = graphics.MeasureString("\"", displayFont);
-              right3 -= (sizeF.Width - 2f);
-              graphics.DrawString("\"", displayFont, brush, right3, bottom3);
+              feetRight -= (sizeF.Width - 2f);
+              graphics.DrawString("\"", displayFont, brush, feetRight, feetBottom);
             }
-            if (strArray1[2] != "0" | flag1)
+            if (parts[2] != "0" | editable)
             {
-              if (strArray1[3] == "0")
-                strArray1[3] = dv.fractionDenominator.ToString();
-              if (strArray1[1].Substring(0, 1) == App.NegativeSign)
+              if (parts[3] == "0")
+                parts[3] = dv.fractionDenominator.ToString();
+              if (parts[1].Substring(0, 1) == App.NegativeSign)
               {
-                strArray1[1] = Convert.ToString(Math.Abs(Convert.ToInt32(strArray1[1])));
-                strArray1[0] = App.NegativeSign + "0";
+                parts[1] = Convert.ToString(Math.Abs(Convert.ToInt32(parts[1])));
+                parts[0] = App.NegativeSign + "0";
               }
-              if (strArray1[2].Substring(0, 1) == App.NegativeSign)
+              if (parts[2].Substring(0, 1) == App.NegativeSign)
               {
-                strArray1[2] = Convert.ToString(Math.Abs(Convert.ToInt32(strArray1[2])));
-                strArray1[0] = App.NegativeSign + "0";
+                parts[2] = Convert.ToString(Math.Abs(Convert.ToInt32(parts[2])));
+                parts[0] = App.NegativeSign + "0";
               }
-              sizeF = graphics.MeasureString(strArray1[2], smallFont);
-              float width1 = sizeF.Width;
-              sizeF = graphics.MeasureString(strArray1[3], smallFont);
-              float width2 = sizeF.Width;
-              float num5 = width1 <= width2 ? width2 + 2f : width1 + 2f;
-              if (flag2 && editPosition == 2)
+              sizeF = graphics.MeasureString(parts[2], smallFont);
+              float numeratorWidth = sizeF.Width;
+              sizeF = graphics.MeasureString(parts[3], smallFont);
+              float denominatorWidth = sizeF.Width;
+              float fractionWidth = numeratorWidth <= denominatorWidth ? denominatorWidth + 2f : numeratorWidth + 2f;
+              if (showEditPosition && editPosition == 2)
                 brush = App.Brushes.Red;
-              graphics.DrawString(strArray1[2], smallFont, brush, (float) (right3 - (double) num5 + ((double) num5 / 2.0 - (double) width1 / 2.0)), bottom3 - 2f);
-              if (flag2 && editPosition == 2)
-                brush = solidBrush;
-              if (flag2 && editPosition == 3)
+              graphics.DrawString(parts[2], smallFont, brush, (float) (feetRight - (double) fractionWidth + ((double) fractionWidth / 2.0 - (double) numeratorWidth / 2.0)), feetBottom - 2f);
+              if (showEditPosition && editPosition == 2)
+                brush = normalBrush;
+              if (showEditPosition && editPosition == 3)
                 brush = App.Brushes.Red;
-              graphics.DrawString(strArray1[3], smallFont, brush, (float) (right3 - (double) num5 + ((double) num5 / 2.0 - (double) width2 / 2.0)), (float) (displayRect.Bottom - ((double) sizeF.Height - 3.0)));
-              if (flag2 && editPosition == 3)
-                brush = solidBrush;
-              right3 -= num5;
-              Pen pen = Pens.Black;
+              graphics.DrawString(parts[3], smallFont, brush, (float) (feetRight - (double) fractionWidth + ((double) fractionWidth / 2.0 - (double) denominatorWidth / 2.0)), (float) (displayRect.Bottom - ((double) sizeF.Height - 3.0)));
+              if (showEditPosition && editPosition == 3)
+                brush = normalBrush;
+              feetRight -= fractionWidth;
               int y = displayRect.Height / 2 + displayRect.Top - 1;
-              graphics.DrawLine(pen, (int) right3, y, (int) (right3 + num5), y);
+              graphics.DrawLine(Pens.Black, (int) feetRight, y, (int) (feetRight + fractionWidth), y);
             }
-            if (flag4)
+            if (inchesDrawn)
             {
-              sizeF = graphics.MeasureString(strArray1[1], displayFont);
-              right3 -= (sizeF.Width);
+              sizeF = graphics.MeasureString(parts[1], displayFont);
+              feetRight -= (sizeF.Width);
             }
-            if (flag2 && editPosition == 1)
+            if (showEditPosition && editPosition == 1)
               brush = App.Brushes.Red;
-            if (flag1 || !App.Settings.RemoveZeroInches)
-              graphics.DrawString(strArray1[1], displayFont, brush, right3, bottom3);
-            else if (strArray1[1] != "0")
-              graphics.DrawString(strArray1[1], displayFont, brush, right3, bottom3);
-            if (flag2 && editPosition == 1)
-              brush = solidBrush;
-            if (flag2 && editPosition == 0)
+            if (editable || !App.Settings.RemoveZeroInches)
+              graphics.DrawString(parts[1], displayFont, brush, feetRight, feetBottom);
+            else if (parts[1] != "0")
+              graphics.DrawString(parts[1], displayFont, brush, feetRight, feetBottom);
+            if (showEditPosition && editPosition == 1)
+              brush = normalBrush;
+            if (showEditPosition && editPosition == 0)
               brush = App.Brushes.Red;
-            sizeF = graphics.MeasureString(strArray1[0] + "' ", displayFont);
-            right3 -= (sizeF.Width);
-            if (flag1)
-              graphics.DrawString(strArray1[0] + "' ", displayFont, brush, right3, bottom3);
-            else if (strArray1[0] == App.NegativeSign + "0")
-              graphics.DrawString(App.NegativeSign, displayFont, brush, right3, bottom3);
-            else if (strArray1[0] != "0")
-              graphics.DrawString(strArray1[0] + "' ", displayFont, brush, right3, bottom3);
+            sizeF = graphics.MeasureString(parts[0] + "' ", displayFont);
+            feetRight -= (sizeF.Width);
+            if (editable)
+              graphics.DrawString(parts[0] + "' ", displayFont, brush, feetRight, feetBottom);
+            else if (parts[0] == App.NegativeSign + "0")
+              graphics.DrawString(App.NegativeSign, displayFont, brush, feetRight, feetBottom);
+            else if (parts[0] != "0")
+              graphics.DrawString(parts[0] + "' ", displayFont, brush, feetRight, feetBottom);
             break;
           default:
-            if (str2.IndexOf("^") > 0 || str1.IndexOf("^") > 0)
+            if (unitSymbol.IndexOf("^") > 0 || valueText.IndexOf("^") > 0)
             {
               if (drawUnits)
               {
-                if (flag3)
-                  str1 = str1 + " " + str2;
+                if (showUnits)
+                  valueText = valueText + " " + unitSymbol;
               }
               if (leftJustified)
               {
-                num1 = DrawText.DrawString(graphics, str1, displayFont, brush, displayRect, ContentAlignment.MiddleLeft, false, false);
+                renderedWidth = DrawText.DrawString(graphics, valueText, displayFont, brush, displayRect, ContentAlignment.MiddleLeft, false, false);
                 break;
               }
-              if (num4 > 15 && str1.Length > 14)
+              if (fontPoints > 15 && valueText.Length > 14)
               {
-                using (Font font2 = new Font("Tahoma", (float)(checked(num4 - 3)), displayFont.Style))
-                  num1 = DrawText.DrawString(graphics, str1,
-                    font2, brush, displayRect, ContentAlignment.MiddleRight, false, false);
+                using (Font reducedFont = new Font("Tahoma", checked(fontPoints - 3), displayFont.Style))
+                  renderedWidth = DrawText.DrawString(graphics, valueText,
+                    reducedFont, brush, displayRect, ContentAlignment.MiddleRight, false, false);
                 break;
               }
               else
               {
-                num1 = DrawText.DrawString(graphics, str1, displayFont, brush, displayRect, ContentAlignment.MiddleRight, false, false);
+                renderedWidth = DrawText.DrawString(graphics, valueText, displayFont, brush, displayRect, ContentAlignment.MiddleRight, false, false);
                 break;
               }
             }
             else
             {
-              sizeF = graphics.MeasureString(str1, font1);
-              float width1 = sizeF.Width;
-              float bottom4 = (displayRect.Bottom - sizeF.Height - num3);
+              sizeF = graphics.MeasureString(valueText, valueFont);
+              float textWidth = sizeF.Width;
+              float bottom = (displayRect.Bottom - sizeF.Height - verticalMargin);
               if (leftJustified)
               {
-                float right4 = (float)displayRect.Left;
-                graphics.DrawString(str1, font1, brush, right4, bottom4);
-                if (drawUnits && flag3)
-                  DrawValue.RenderUnits(str2, displayRect, graphics, leftJustified, right4 + width1 + (float)unitSpacing, bottom4, font1, brush);
+                float left = displayRect.Left;
+                graphics.DrawString(valueText, valueFont, brush, left, bottom);
+                if (drawUnits && showUnits)
+                  DrawValue.RenderUnits(unitSymbol, displayRect, graphics, leftJustified, left + textWidth + unitSpacing, bottom, valueFont, brush);
               }
               else
               {
-                float right4 = (float)displayRect.Right;
-                if (drawUnits && flag3 && str2.Length > 0)
+                float right = displayRect.Right;
+                if (drawUnits && showUnits && unitSymbol.Length > 0)
                 {
-                  sizeF = graphics.MeasureString(str4, font1);
-                  float width2 = sizeF.Width;
-                  right4 -= (unitSpacing + width2 + 3f);
+                  sizeF = graphics.MeasureString(plainUnitSymbol, valueFont);
+                  float unitWidth = sizeF.Width;
+                  right -= (unitSpacing + unitWidth + 3f);
                 }
-                double num5 = (double)(right4 - width1);
-                if (!flag2)
-                  graphics.DrawString(str1, font1, brush, (float)num5, bottom4 - 1f);
+                double textLeft = right - textWidth;
+                if (!showEditPosition)
+                  graphics.DrawString(valueText, valueFont, brush, (float)textLeft, bottom - 1f);
                 else
-                  DrawValue.RenderActivePart(graphics, editPosition, str1, font1, brush, (float)num5, bottom4);
-                if (drawUnits && flag3 && str2.Length > 0)
-                  DrawValue.RenderUnits(str2, displayRect, graphics, leftJustified, (float)(num5 + width1 + (float)unitSpacing + 3.0), bottom4, font1, brush);
+                  DrawValue.RenderActivePart(graphics, editPosition, valueText, valueFont, brush, (float)textLeft, bottom);
+                if (drawUnits && showUnits && unitSymbol.Length > 0)
+                  DrawValue.RenderUnits(unitSymbol, displayRect, graphics, leftJustified, (float)(textLeft + textWidth + unitSpacing + 3.0), bottom, valueFont, brush);
               }
-              num1 = width1;
+              renderedWidth = textWidth;
               break;
             }
         }
-        if (font1 != displayFont)
-          font1.Dispose();
+        if (valueFont != displayFont)
+          valueFont.Dispose();
       }
       catch
       {
       }
-      return num1;
+      return renderedWidth;
     }
 
     public static void RenderActivePart(Graphics graphics, int activePart, string renderString, Font displayFont, SolidBrush brush, float left, float top)
     {
-      int num1 = 0;
-      int num2 = 0;
-      int num3 = checked(renderString.Length - 1);
-      int num4 = 0;
+      int separatorIndex = 0;
+      int partStart = 0;
+      int partEnd = checked(renderString.Length - 1);
+      int partIndex = 0;
       do
       {
-        num1 = renderString.IndexOf(":", num2);
-        if (num1 < 0)
-          num1 = renderString.IndexOf(App.NumberDecimalSeparator, num2);
-        if (num1 > 0)
+        separatorIndex = renderString.IndexOf(":", partStart);
+        if (separatorIndex < 0)
+          separatorIndex = renderString.IndexOf(App.NumberDecimalSeparator, partStart);
+        if (separatorIndex > 0)
         {
-          if (num4 < activePart)
+          if (partIndex < activePart)
           {
-            num2 = checked(num1 + 1);
-            num4 = checked(num4 + 1);
+            partStart = checked(separatorIndex + 1);
+            partIndex = checked(partIndex + 1);
           }
           else
           {
-            num3 = checked(num1 - 1);
+            partEnd = checked(separatorIndex - 1);
             break;
           }
         }
       }
-      while (num1 > 0);
+      while (separatorIndex > 0);
       SizeF sizeF = graphics.MeasureString(renderString, displayFont);
-      if (num2 > 0)
+      if (partStart > 0)
       {
-        string s = renderString.Substring(0, num2);
-        sizeF = graphics.MeasureString(s, displayFont);
-        graphics.DrawString(s, displayFont, brush, left, top);
+        string beforeText = renderString.Substring(0, partStart);
+        sizeF = graphics.MeasureString(beforeText, displayFont);
+        graphics.DrawString(beforeText, displayFont, brush, left, top);
         left += (sizeF.Width - 8f);
       }
       SolidBrush activeBrush = App.Brushes.Red;
-      string str1 = renderString.Substring(num2, checked(num3 - num2 + 1));
-      sizeF = graphics.MeasureString(str1, displayFont);
-      graphics.DrawString(str1, displayFont, activeBrush, left, top);
+      string activeText = renderString.Substring(partStart, checked(partEnd - partStart + 1));
+      sizeF = graphics.MeasureString(activeText, displayFont);
+      graphics.DrawString(activeText, displayFont, activeBrush, left, top);
       float x = left + (sizeF.Width - 8f);
-      if (num3 >= checked(renderString.Length - 1))
+      if (partEnd >= checked(renderString.Length - 1))
         return;
-      string str2 = renderString.Substring(checked(num3 + 1));
-      sizeF = graphics.MeasureString(str2, displayFont);
-      graphics.DrawString(str2, displayFont, brush, x, top);
+      string afterText = renderString.Substring(checked(partEnd + 1));
+      sizeF = graphics.MeasureString(afterText, displayFont);
+      graphics.DrawString(afterText, displayFont, brush, x, top);
     }
 
     public static string CleanupDisplayText(DimensionalValue dv)
     {
-      string str1 = "";
+      string result = "";
       if (dv != null)
       {
-        string str2 = dv.ToString();
-        string str3 = "";
-        string str4 = "";
+        string valueText = dv.ToString();
+        string unitSymbol = "";
+        string lowerSymbol = "";
         if (dv.UnitDefinition != null)
         {
-          str3 = dv.UnitSymbol;
-          str4 = dv.UnitDefinition.Symbol.ToLower();
+          unitSymbol = dv.UnitSymbol;
+          lowerSymbol = dv.UnitDefinition.Symbol.ToLower();
         }
         else if (dv.SIValue == 0.0)
-          str2 = "";
-        string[] strArray = str2.Split(App.NumberDecimalSeparator.ToCharArray());
-        string str5 = "×10";
-        switch (str4)
+          valueText = "";
+        string[] parts = valueText.Split(App.NumberDecimalSeparator.ToCharArray());
+        string timesTen = "×10";
+        switch (lowerSymbol)
         {
           case "bin":
           case "hex":
@@ -693,15 +686,15 @@ namespace Valsara.Advantage
             {
               if (dv.DisplayAsDecimal)
               {
-                if (str2.IndexOf("X") > 0)
+                if (valueText.IndexOf("X") > 0)
                 {
-                  str2 = str2.Replace("X", "X^") + "^";
-                  str2 = str2.Replace("X", str5);
+                  valueText = valueText.Replace("X", "X^") + "^";
+                  valueText = valueText.Replace("X", timesTen);
                 }
               }
               else
               {
-                switch (str4)
+                switch (lowerSymbol)
                 {
                   case "deg":
                     break;
@@ -710,10 +703,10 @@ namespace Valsara.Advantage
                   case "s":
                     if (App.Settings.DisplayMillisecondsOnTimeValues)
                     {
-                      int stringValue = str2.LastIndexOf(App.NumberDecimalSeparator);
-                      if (stringValue > 1)
+                      int lastSeparatorIndex = valueText.LastIndexOf(App.NumberDecimalSeparator);
+                      if (lastSeparatorIndex > 1)
                       {
-                        str2 = str2.Substring(0, stringValue).Replace(App.NumberDecimalSeparator, ":") + str2.Substring(stringValue);
+                        valueText = valueText.Substring(0, lastSeparatorIndex).Replace(App.NumberDecimalSeparator, ":") + valueText.Substring(lastSeparatorIndex);
                         break;
                       }
                       else
@@ -721,26 +714,26 @@ namespace Valsara.Advantage
                     }
                     else
                     {
-                      str2 = str2.Replace(App.NumberDecimalSeparator, ":");
+                      valueText = valueText.Replace(App.NumberDecimalSeparator, ":");
                       break;
                     }
                   case "in":
                   case "ft":
-                    str2 = DrawValue.ConvertDecimalDelimitedToFeetInchFraction(strArray, ref dv.fd);
-                    str3 = "";
+                    valueText = DrawValue.ConvertDecimalDelimitedToFeetInchFraction(parts, ref dv.fd);
+                    unitSymbol = "";
                     break;
                   default:
-                    str2 = DrawValue.ConvertDecimalDelimitedToNumberFraction(strArray, ref dv.fd);
+                    valueText = DrawValue.ConvertDecimalDelimitedToNumberFraction(parts, ref dv.fd);
                     break;
                 }
               }
             }
             break;
         }
-        str1 = str2 + " " + str3 + " ";
-        str1 = str1.Replace("^ ", " ").Trim();
+        result = valueText + " " + unitSymbol + " ";
+        result = result.Replace("^ ", " ").Trim();
       }
-      return str1.Trim();
+      return result.Trim();
     }
   }
 }
