@@ -421,8 +421,8 @@ namespace Valsara.Advantage
                     pdp = App.Settings.PrecisionDecimalPlaces;
                 }
                 string ss = App.NumberFormatString + "." + new string('0', (int)pdp);
-                if ((double)Math.Abs(number) >= Math.Pow(10, App.Settings.PrecisionDecimalThreshold) ||
-                        (double)Math.Abs(number) < Math.Pow(10, -(App.Settings.PrecisionDecimalThreshold - pdp + 1)))
+                if (Math.Abs(number) >= Math.Pow(10, App.Settings.PrecisionDecimalThreshold) ||
+                        Math.Abs(number) < Math.Pow(10, -(App.Settings.PrecisionDecimalThreshold - pdp + 1)))
                 {
                     if (pdp > 0)
                     {
@@ -467,8 +467,8 @@ namespace Valsara.Advantage
             string ss;
             double result;
 
-            if ((double)Math.Abs(number) >= Math.Pow(10, th) ||
-                    (double)Math.Abs(number) < Math.Pow(10, -(th - sd + 1)))
+            if (Math.Abs(number) >= Math.Pow(10, th) ||
+                    Math.Abs(number) < Math.Pow(10, -(th - sd + 1)))
             {
                 if (sd == 1)
                 {
@@ -486,13 +486,13 @@ namespace Valsara.Advantage
             }
             else
             {
-                int nm = Convert.ToInt32(-Fix(Math.Log((double)Math.Abs(number)) / Math.Log(10)));
+                int nm = Convert.ToInt32(-Fix(Math.Log(Math.Abs(number)) / Math.Log(10)));
                 if (Math.Abs(number) < 1)
                 {
                     nm++;
                 }
                 int pr = nm + ((int)sd - 1);
-                result = Math.Round((double)number * Math.Pow(10, pr)) * Math.Pow(10, -pr);
+                result = Math.Round(number * Math.Pow(10, pr)) * Math.Pow(10, -pr);
                 nm = Convert.ToInt32(-Fix(Math.Log(Math.Abs(result)) / Math.Log(10)));
                 if (Math.Abs(result) < 1)
                 {
@@ -537,13 +537,13 @@ namespace Valsara.Advantage
                 inchValue--;
             }
             double inchWhole = Fix(inchValue);
-            double remainder = (double)inchValue - inchWhole;
+            double remainder = inchValue - inchWhole;
 
-            double denominator = (double)fractionDenominator;
+            double denominator = fractionDenominator;
             double n = Fix(remainder * denominator);
-            double remainder1 = remainder * denominator - n;
+            double roundingRemainder = remainder * denominator - n;
 
-            if (remainder1 >= .5)
+            if (roundingRemainder >= .5)
             {
                 n = n + 1;
             }
@@ -567,8 +567,7 @@ namespace Valsara.Advantage
             }
             catch (Exception ex)
             {
-                string s = ex.Message;
-                MessageBox.Show(s, App.Title);
+                MessageBox.Show(ex.Message, App.Title);
             }
 
             try
@@ -577,8 +576,7 @@ namespace Valsara.Advantage
             }
             catch (Exception ex)
             {
-                string s = ex.Message;
-                MessageBox.Show(s, App.Title);
+                MessageBox.Show(ex.Message, App.Title);
             }
 
             return inchWhole.ToString() + App.NumberDecimalSeparator + n.ToString() + App.NumberDecimalSeparator + denominator.ToString();
@@ -586,19 +584,19 @@ namespace Valsara.Advantage
 
         public static string ConvertFeetToFeetInchesFraction(double ftValue, bool editable, ref int fractionDenominator)
         {
-            double inchWhole;
+            double feetWhole;
             double t;
             double r;
             double n;
             double di;
             double lcd;
 
-            inchWhole = Fix(ftValue);
-            t = (ftValue - inchWhole) * 12;
+            feetWhole = Fix(ftValue);
+            t = (ftValue - feetWhole) * 12;
             r = t - Fix(t);
             t = Fix(t);
 
-            di = (double)fractionDenominator;
+            di = fractionDenominator;
             n = Fix(r * di);
             r = r * di - n;
             if (r >= .5)
@@ -613,7 +611,7 @@ namespace Valsara.Advantage
             if (t >= 12)
             {
                 t = 0;
-                inchWhole = inchWhole + 1;
+                feetWhole = feetWhole + 1;
             }
             if (n != 0)
             {
@@ -631,12 +629,12 @@ namespace Valsara.Advantage
 
             if (n < 0 || t < 0)
             {
-                return "-" + System.Math.Abs(inchWhole).ToString() + App.NumberDecimalSeparator + System.Math.Abs(t).ToString() +
+                return "-" + System.Math.Abs(feetWhole).ToString() + App.NumberDecimalSeparator + System.Math.Abs(t).ToString() +
                     App.NumberDecimalSeparator + System.Math.Abs(n).ToString() + App.NumberDecimalSeparator + di.ToString();
             }
             else
             {
-                return inchWhole.ToString() + App.NumberDecimalSeparator + t.ToString() + App.NumberDecimalSeparator +
+                return feetWhole.ToString() + App.NumberDecimalSeparator + t.ToString() + App.NumberDecimalSeparator +
                     n.ToString() + App.NumberDecimalSeparator + di.ToString();
             }
         }
@@ -837,25 +835,25 @@ namespace Valsara.Advantage
             string[] rd = work.Split(App.NumberDecimalSeparator.ToCharArray());
             bool neg = (rd[0] == (App.NegativeSign + "0"));   // added for code that treats "-0" as "-0.0000"
             n = n + Convert.ToDouble(rd[0]);
-            double num1 = Convert.ToDouble(rd[1]);
-            if (num1 != 0)
+            double numerator = Convert.ToDouble(rd[1]);
+            if (numerator != 0)
             {
-                double denom1 = Convert.ToDouble(rd[2]);
-                if (denom1 == 0)
+                double denominator = Convert.ToDouble(rd[2]);
+                if (denominator == 0)
                 {
-                    denom1 = (double)fractionDenominator;
+                    denominator = fractionDenominator;
                 }
                 if (App.Settings.UseLCD && !editable)
                 {
-                    double lcd = GCD((long)Math.Abs(num1), (long)denom1);
+                    double lcd = GCD((long)Math.Abs(numerator), (long)denominator);
                     if (lcd > 1)
                     {
-                        num1 = num1 / lcd;
-                        denom1 = denom1 / lcd;
+                        numerator = numerator / lcd;
+                        denominator = denominator / lcd;
                     }
                 }
-                fractionDenominator = Convert.ToInt16(denom1);
-                n = n + ((double)num1 / denom1);
+                fractionDenominator = Convert.ToInt16(denominator);
+                n = n + (numerator / denominator);
             }
             if (neg)
             {
@@ -873,26 +871,26 @@ namespace Valsara.Advantage
             bool neg = rd[0].StartsWith(App.NegativeSign);   //added for code that treats "-0" as "-0.0000"; the sign is for feet, inches and fraction
             n = n + Math.Abs(Convert.ToDouble(rd[0])) + Convert.ToDouble(rd[1]) / 12;
 
-            double num1 = Convert.ToDouble(rd[2]);
-            if (num1 != 0)
+            double numerator = Convert.ToDouble(rd[2]);
+            if (numerator != 0)
             {
-                double denom1 = Convert.ToDouble(rd[3]);
-                if (denom1 == 0)
+                double denominator = Convert.ToDouble(rd[3]);
+                if (denominator == 0)
                 {
-                    denom1 = (double)fractionDenominator;
+                    denominator = fractionDenominator;
                 }
                 if (App.Settings.UseLCD && !editable)
                 {
-                    double lcd = GCD((long)Math.Abs(num1), (long)denom1);
+                    double lcd = GCD((long)Math.Abs(numerator), (long)denominator);
                     if (lcd > 1)
                     {
-                        num1 = num1 / lcd;
-                        denom1 = denom1 / lcd;
+                        numerator = numerator / lcd;
+                        denominator = denominator / lcd;
 
                     }
                 }
-                fractionDenominator = Convert.ToInt16(denom1);
-                n = n + ((double)num1 / (denom1 * 12));
+                fractionDenominator = Convert.ToInt16(denominator);
+                n = n + (numerator / (denominator * 12));
             }
             if (neg)
             {
