@@ -279,33 +279,33 @@ namespace Valsara.Advantage
 			DimensionalValue a, 
 			DimensionalValue b)
 		{
-			DimensionalValue quotient = new DimensionalValue();
-			quotient.UnitDefinition = a.UnitDefinition;
+			DimensionalValue remainder = new DimensionalValue();
+			remainder.UnitDefinition = a.UnitDefinition;
 
 			// feet/inches
-			if (quotient.UnitDefinition.Symbol != "ft" && 
-				quotient.UnitDefinition.Symbol != "in")
+			if (remainder.UnitDefinition.Symbol != "ft" && 
+				remainder.UnitDefinition.Symbol != "in")
 			{
 				if (a.fractionDenominator == b.fractionDenominator)
-					quotient.fractionDenominator = a.fractionDenominator;
+					remainder.fractionDenominator = a.fractionDenominator;
 				else
 				{
 					try
 					{
-						quotient.fractionDenominator = 
+						remainder.fractionDenominator = 
 							checked(a.fractionDenominator * b.fractionDenominator);
 					}
 					catch
 					{
-						quotient.fractionDenominator = b.fractionDenominator;
+						remainder.fractionDenominator = b.fractionDenominator;
 					}
 				}
 			}
 
-			quotient.SetValueForCurrentUnits(
+			remainder.SetValueForCurrentUnits(
 					a.CurrentValue % b.CurrentValue, false);
 
-			return quotient;
+			return remainder;
 		}
 
 		#endregion
@@ -436,7 +436,7 @@ namespace Valsara.Advantage
             int upperCount = 0;
 			int numLowerTerms = 0;
 			string upper = "";
-			string above = "";
+			string lower = "";
 			for (int i = 0; i < 10; i++)
 			{
                 if (dims[i] > 0)
@@ -452,11 +452,11 @@ namespace Valsara.Advantage
 				if (dims[i] < 0)
 				{
 					numLowerTerms++;
-					if (above.Length > 0)
-						above += " ";
-					above += Names.GetBaseUnitSymbol((Dimensions)i, unitSymbolType);
+					if (lower.Length > 0)
+						lower += " ";
+					lower += Names.GetBaseUnitSymbol((Dimensions)i, unitSymbolType);
 					if (dims[i] != -1)
-						above += "^" + System.Convert.ToString(-dims[i]) + "^";
+						lower += "^" + System.Convert.ToString(-dims[i]) + "^";
 				}
                 
 			}
@@ -479,9 +479,9 @@ namespace Valsara.Advantage
 		    text += "/";
 		    
 		    if (numLowerTerms > 1)
-                text += "(" + above + ")";
+                text += "(" + lower + ")";
 		    else
-                text += above;
+                text += lower;
     
 		    return text;
 		}
