@@ -276,20 +276,20 @@ namespace Valsara.Advantage
 				g.FillRectangle( App.Brushes.Black, 0, 0, width, height );
 				g.FillRectangle( buttonFaceBrush, 1, 1, width - 2, height - 2 );
 
-				Bitmap btm;
-				Bitmap topr;
-				Bitmap bottmr;
-				Bitmap bottml;
+				Bitmap topLeft;
+				Bitmap topRight;
+				Bitmap bottomRight;
+				Bitmap bottomLeft;
 
-				GetButtonCorners( out btm, out topr, out bottmr, out bottml, padBackgroundBrush, blackOutsideCorners);
+				GetButtonCorners( out topLeft, out topRight, out bottomRight, out bottomLeft, padBackgroundBrush, blackOutsideCorners);
 
-				g.DrawImage(btm, new Rectangle( 0, 0, 5, 5 ), 0, 0, 5, 5, GraphicsUnit.Pixel, ImageAttributes.Transparent );
-				g.DrawImage(topr, new Rectangle( width - 5, 0, 5, 5 ), 0, 0, 5, 5, GraphicsUnit.Pixel, ImageAttributes.Transparent );
-				g.DrawImage(bottmr, new Rectangle( width - 5, height - 5, 5, 5 ), 0, 0, 5, 5, GraphicsUnit.Pixel, ImageAttributes.Transparent );
-				g.DrawImage(bottml, new Rectangle( 0, height - 5, 5, 5 ), 0, 0, 5, 5, GraphicsUnit.Pixel, ImageAttributes.Transparent );
+				g.DrawImage(topLeft, new Rectangle( 0, 0, 5, 5 ), 0, 0, 5, 5, GraphicsUnit.Pixel, ImageAttributes.Transparent );
+				g.DrawImage(topRight, new Rectangle( width - 5, 0, 5, 5 ), 0, 0, 5, 5, GraphicsUnit.Pixel, ImageAttributes.Transparent );
+				g.DrawImage(bottomRight, new Rectangle( width - 5, height - 5, 5, 5 ), 0, 0, 5, 5, GraphicsUnit.Pixel, ImageAttributes.Transparent );
+				g.DrawImage(bottomLeft, new Rectangle( 0, height - 5, 5, 5 ), 0, 0, 5, 5, GraphicsUnit.Pixel, ImageAttributes.Transparent );
 
 	            g.Dispose();
-				btm.Dispose(); topr.Dispose(); bottmr.Dispose(); bottml.Dispose();
+				topLeft.Dispose(); topRight.Dispose(); bottomRight.Dispose(); bottomLeft.Dispose();
 
 				return bitmap;
 			}
@@ -699,12 +699,12 @@ namespace Valsara.Advantage
             if (stackValues.Count > 1)
             {
                 DimensionalValueCollection newStack = new DimensionalValueCollection();
-                DimensionalValue dv = (DimensionalValue)stackValues[stackValues.Count - 1];
+                DimensionalValue dv = stackValues[stackValues.Count - 1];
                 newStack.Add(dv, dv.Key);
 
                 for (int i = 0; i < stackValues.Count - 1; i++)
                 {
-                    dv = (DimensionalValue)stackValues[i];
+                    dv = stackValues[i];
                     dv.Editable = false;
                     newStack.Add(dv, dv.Key);
                 }
@@ -806,13 +806,13 @@ namespace Valsara.Advantage
                 //	Remove y if its value is zero
                 if (!Settings.RPNMode && stackValues.Count > 1)
                 {
-                    DimensionalValue dvY = (DimensionalValue)stackValues[stackValues.Count - 2];
+                    DimensionalValue dvY = stackValues[stackValues.Count - 2];
                     if (dvY.SIValue == 0)
                         RemoveValue(dvY);
                 }
 
                 if(stackValues.Count > maxCalcStackSize)
-                    stackValues.Remove(((DimensionalValue)stackValues[0]).Key);
+                    stackValues.Remove(stackValues[0].Key);
             }
             catch
             {
@@ -1391,16 +1391,16 @@ namespace Valsara.Advantage
                             break;
                     }
 
-                SetMenuItemVisibleState(cm.MenuItems[0], showUnitSystem);
+                SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Copy], showUnitSystem);
                 if (allowPastes)
                 {
                     try
                     {
                         IDataObject clipObject = System.Windows.Forms.Clipboard.GetDataObject();
                         if (clipObject.GetDataPresent("SerializableDimensionalValue"))
-                            SetMenuItemVisibleState(cm.MenuItems[1], true);
+                            SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Paste], true);
                         else
-                            SetMenuItemVisibleState(cm.MenuItems[1], false);
+                            SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Paste], false);
                     }
                     catch
                     {
@@ -1408,49 +1408,49 @@ namespace Valsara.Advantage
                     }
                 }
                 else
-                    SetMenuItemVisibleState(cm.MenuItems[1], false);
-                SetMenuItemVisibleState(cm.MenuItems[2], showUnitSystem || cm.MenuItems[1].Visible);
+                    SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Paste], false);
+                SetMenuItemVisibleState(cm.MenuItems[2], showUnitSystem || cm.MenuItems[(int)Enums.DVContextMenuItem.Paste].Visible);
 
-                SetMenuItemVisibleState(cm.MenuItems[3], true);
-                SetMenuItemVisibleState(cm.MenuItems[4], true);
+                SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Clear], true);
+                SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.ClearAll], true);
                 SetMenuItemVisibleState(cm.MenuItems[5], showRecallMenu && showUnitSystem ? true : showRecallUnits);
-                SetMenuItemVisibleState(cm.MenuItems[6], showRecallMenu ? showUnitSystem : false);
-                SetMenuItemVisibleState(cm.MenuItems[7], showRecallMenu && showUnitSystem ? true : showRecallUnits);
+                SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Recall], showRecallMenu ? showUnitSystem : false);
+                SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.RecallUnits], showRecallMenu && showUnitSystem ? true : showRecallUnits);
                 SetMenuItemVisibleState(cm.MenuItems[8], showUnitSystem);
-                SetMenuItemVisibleState(cm.MenuItems[9], showUnitSystem);
+                SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Convert], showUnitSystem);
 
                 if (showFractionMenu)
                 {
                     SetMenuItemVisibleState(cm.MenuItems[10], true);
-                    SetMenuItemVisibleState(cm.MenuItems[11], true);
-                    SetMenuItemVisibleState(cm.MenuItems[12], true);
-                    cm.MenuItems[12].Text = fractionOption;
-                    cm.MenuItems[11].Checked = dv.DisplayAsDecimal;
-                    cm.MenuItems[12].Checked = !dv.DisplayAsDecimal;
+                    SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Decimal], true);
+                    SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Fraction], true);
+                    cm.MenuItems[(int)Enums.DVContextMenuItem.Fraction].Text = fractionOption;
+                    cm.MenuItems[(int)Enums.DVContextMenuItem.Decimal].Checked = dv.DisplayAsDecimal;
+                    cm.MenuItems[(int)Enums.DVContextMenuItem.Fraction].Checked = !dv.DisplayAsDecimal;
                 }
                 else
                 {
                     SetMenuItemVisibleState(cm.MenuItems[10], false);
-                    SetMenuItemVisibleState(cm.MenuItems[11], false);
-                    SetMenuItemVisibleState(cm.MenuItems[12], false);
+                    SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Decimal], false);
+                    SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Fraction], false);
                 }
             }
             else
             {
-                SetMenuItemVisibleState(cm.MenuItems[0], false);
-                SetMenuItemVisibleState(cm.MenuItems[1], false);
+                SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Copy], false);
+                SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Paste], false);
                 SetMenuItemVisibleState(cm.MenuItems[2], false);
-                SetMenuItemVisibleState(cm.MenuItems[3], false);
-                SetMenuItemVisibleState(cm.MenuItems[4], true);
+                SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Clear], false);
+                SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.ClearAll], true);
                 SetMenuItemVisibleState(cm.MenuItems[5], true);
-                SetMenuItemVisibleState(cm.MenuItems[6], false);
-                SetMenuItemVisibleState(cm.MenuItems[7], true);
+                SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Recall], false);
+                SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.RecallUnits], true);
                 SetMenuItemVisibleState(cm.MenuItems[8], false);
-                SetMenuItemVisibleState(cm.MenuItems[9], false);
+                SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Convert], false);
 
                 SetMenuItemVisibleState(cm.MenuItems[10], false);
-                SetMenuItemVisibleState(cm.MenuItems[11], false);
-                SetMenuItemVisibleState(cm.MenuItems[12], false);
+                SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Decimal], false);
+                SetMenuItemVisibleState(cm.MenuItems[(int)Enums.DVContextMenuItem.Fraction], false);
             }
         }
 
@@ -1493,53 +1493,53 @@ namespace Valsara.Advantage
 							break;
 					}
 
-				SetMenuItemVisibleState( cm.MenuItems[0], showUnitSystem );
+				SetMenuItemVisibleState( cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Copy], showUnitSystem );
 				try
 				{
 					IDataObject clipObject = System.Windows.Forms.Clipboard.GetDataObject();
 					if ( clipObject != null && clipObject.GetDataPresent( "SerializableDimensionalValue" ) )
-						SetMenuItemVisibleState( cm.MenuItems[1], true );
+						SetMenuItemVisibleState( cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Paste], true );
 					else
-						SetMenuItemVisibleState( cm.MenuItems[1], false );
+						SetMenuItemVisibleState( cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Paste], false );
 				}
 				catch ( Exception e) {
 					MessageBox.Show( e.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
-					SetMenuItemVisibleState( cm.MenuItems[1], false );
+					SetMenuItemVisibleState( cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Paste], false );
 				}
-				SetMenuItemVisibleState( cm.MenuItems[2], showUnitSystem || cm.MenuItems[1].Visible );
+				SetMenuItemVisibleState( cm.MenuItems[2], showUnitSystem || cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Paste].Visible );
 
-				SetMenuItemVisibleState( cm.MenuItems[3], true );
+				SetMenuItemVisibleState( cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Clear], true );
 				SetMenuItemVisibleState( cm.MenuItems[4], showUnitSystem );
 				SetMenuItemVisibleState( cm.MenuItems[6], showUnitSystem );
-				SetMenuItemVisibleState( cm.MenuItems[5], showUnitSystem );
+				SetMenuItemVisibleState( cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Convert], showUnitSystem );
 
 				if ( showFractionMenu )
 				{
 					SetMenuItemVisibleState( cm.MenuItems[6], true );
-					SetMenuItemVisibleState( cm.MenuItems[7], true );
-					SetMenuItemVisibleState( cm.MenuItems[8], true );
-					cm.MenuItems[8].Text = fractionOption;
-					cm.MenuItems[7].Checked = dv.DisplayAsDecimal;
-					cm.MenuItems[8].Checked = !dv.DisplayAsDecimal;
+					SetMenuItemVisibleState( cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Decimal], true );
+					SetMenuItemVisibleState( cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Fraction], true );
+					cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Fraction].Text = fractionOption;
+					cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Decimal].Checked = dv.DisplayAsDecimal;
+					cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Fraction].Checked = !dv.DisplayAsDecimal;
 				}
 				else
 				{
 					SetMenuItemVisibleState( cm.MenuItems[6], false );
-					SetMenuItemVisibleState( cm.MenuItems[7], false );
-					SetMenuItemVisibleState( cm.MenuItems[8], false );
+					SetMenuItemVisibleState( cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Decimal], false );
+					SetMenuItemVisibleState( cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Fraction], false );
 				}
 			}
 			else
 			{
-				SetMenuItemVisibleState( cm.MenuItems[0], false );
-				SetMenuItemVisibleState( cm.MenuItems[1], false );
+				SetMenuItemVisibleState( cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Copy], false );
+				SetMenuItemVisibleState( cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Paste], false );
 				SetMenuItemVisibleState( cm.MenuItems[2], false );
-				SetMenuItemVisibleState( cm.MenuItems[3], false );
+				SetMenuItemVisibleState( cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Clear], false );
 				SetMenuItemVisibleState( cm.MenuItems[4], true );
-				SetMenuItemVisibleState( cm.MenuItems[5], false );
+				SetMenuItemVisibleState( cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Convert], false );
 				SetMenuItemVisibleState( cm.MenuItems[6], false );
-				SetMenuItemVisibleState( cm.MenuItems[7], false );
-				SetMenuItemVisibleState( cm.MenuItems[8], false );
+				SetMenuItemVisibleState( cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Decimal], false );
+				SetMenuItemVisibleState( cm.MenuItems[(int)Enums.MainDisplayDVContextMenuItem.Fraction], false );
 			}
 		}
     
