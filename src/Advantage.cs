@@ -594,7 +594,7 @@ namespace Valsara.Advantage{
 					}
 
 					if(Math.Abs(remainder)>mod){
-						numeratorRemainder = (DimensionalValue)this.Copy(false);
+						numeratorRemainder = this.Copy(false);
 						numeratorRemainder.fd = numeratorRemainder.fd * 2;
 						if(numeratorRemainder.fd<this.GetDefaultFractionDenominator()){
 							numeratorRemainder.fd = this.GetDefaultFractionDenominator();

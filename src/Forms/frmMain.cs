@@ -65,7 +65,7 @@ namespace Valsara.Advantage.Forms
       private MenuItem miHelpContents;
 
       private Valsara.Advantage.Controls.DimensionalValueListBox stackListBox;
-      private UnitConvertTypes convetType = UnitConvertTypes.MainDisplay;
+      private UnitConvertTypes convertType = UnitConvertTypes.MainDisplay;
       private QuantityType selectedQuantityType;
       private ContextMenu cmnuQTs;
       private QuantityType quantityTypeForUnitMenu;
@@ -945,9 +945,9 @@ namespace Valsara.Advantage.Forms
 
          if (App.stackValues.Count > 0)
          {
-            dvX = (DimensionalValue)App.stackValues[App.stackValues.Count - 1];
+            dvX = App.stackValues[App.stackValues.Count - 1];
             if (App.stackValues.Count > 1)
-               dvY = (DimensionalValue)App.stackValues[App.stackValues.Count - 2];
+               dvY = App.stackValues[App.stackValues.Count - 2];
          }
          if (dvX == null)
          {
@@ -1360,9 +1360,9 @@ namespace Valsara.Advantage.Forms
 
          if (App.stackValues.Count > 0)
          {
-            this.displayMain.XValue = (DimensionalValue)App.stackValues[App.stackValues.Count - 1];
+            this.displayMain.XValue = App.stackValues[App.stackValues.Count - 1];
             if (App.stackValues.Count > 1)
-               this.displayMain.YValue = (DimensionalValue)App.stackValues[App.stackValues.Count - 2];
+               this.displayMain.YValue = App.stackValues[App.stackValues.Count - 2];
             else
                this.displayMain.YValue = null;
          }
@@ -1756,7 +1756,7 @@ namespace Valsara.Advantage.Forms
       {
          if (dvX.UnitDefinition.QuantityType.UnitDefinitions.Count > 1)
          {
-            this.convetType = UnitConvertTypes.Label;
+            this.convertType = UnitConvertTypes.Label;
             panelDialogLabel = cl;
             ShowUnitsPanelDialog(dvX, PanelDialogType.ConvertUnits);
          }
@@ -1886,7 +1886,7 @@ namespace Valsara.Advantage.Forms
          App.KeyClick();
          CheckModeAndMoveXToY();
          panelDialogLabel = null;
-         this.convetType = UnitConvertTypes.MainDisplay;
+         this.convertType = UnitConvertTypes.MainDisplay;
          ShowUnitsPanelDialog(displayMain.XValue, PanelDialogType.SelectUnits);
       }
 
@@ -2350,7 +2350,7 @@ namespace Valsara.Advantage.Forms
 
          for (int i = 0; i < App.stackValues.Count; i++)
          {
-            dv = (DimensionalValue)App.stackValues[i];
+            dv = App.stackValues[i];
             stackListBox.Items.Add(dv);
          }
          stackListBox.NumberAsStack = true;
@@ -2421,7 +2421,6 @@ namespace Valsara.Advantage.Forms
 
       public void GeneralLostFocus(object sender, System.EventArgs e)
       {
-         Control c = (Control)sender;
       }
 
       public void SolverListItemPressed(object sender, System.EventArgs e)
@@ -2536,7 +2535,7 @@ namespace Valsara.Advantage.Forms
          dvResult.UnitDefinition = App.Settings.GetDefaultUnit("Number");
          dvResult.fractionDenominator = dvX.fractionDenominator;
          dvResult.DisplayAsDecimal = true;
-         dvResult.SIValue = (double)Math.PI;
+         dvResult.SIValue = Math.PI;
          dvResult.Editable = false;
          App.AddValue(dvResult);
       }
@@ -3096,9 +3095,9 @@ namespace Valsara.Advantage.Forms
          sr.Close();
          if (App.stackValues.Count == 0) App.AddValue(new DimensionalValue());
 
-         this.displayMain.XValue = (DimensionalValue)App.stackValues[App.stackValues.Count - 1];
+         this.displayMain.XValue = App.stackValues[App.stackValues.Count - 1];
          if (App.stackValues.Count > 1)
-            this.displayMain.YValue = (DimensionalValue)App.stackValues[App.stackValues.Count - 2];
+            this.displayMain.YValue = App.stackValues[App.stackValues.Count - 2];
          else
             this.displayMain.YValue = null;
 
@@ -3116,7 +3115,7 @@ namespace Valsara.Advantage.Forms
             {
                if (i <= App.maxCalcStackSize)
                {
-                  DimensionalValue dv = (DimensionalValue)App.stackValues[i-1];
+                  DimensionalValue dv = App.stackValues[i-1];
                   if ((dv != null) && (dv.UnitDefinition != null))
                   {
                      if (dv.Editable) dv.Editable = false;
@@ -3172,7 +3171,7 @@ namespace Valsara.Advantage.Forms
                break;
 
             case PanelDialogType.ConvertUnits:
-               if (convetType == UnitConvertTypes.MainDisplay)
+               if (convertType == UnitConvertTypes.MainDisplay)
                {
                   if (displayMain.XValue.UnitDefinition.Symbol != selectedUnitDefinition.Symbol)
                   {
@@ -3189,11 +3188,10 @@ namespace Valsara.Advantage.Forms
                }
                else
                {
-                  switch (convetType)
+                  switch (convertType)
                   {
                      case UnitConvertTypes.MainDisplayPopup: 
-                        DimensionalValue dvm = displayMain.dvSelected;
-                        dvm.UnitDefinition = selectedUnitDefinition;
+                        displayMain.dvSelected.UnitDefinition = selectedUnitDefinition;
                         displayMain.UpdateCheckboxPartOfImage();
                         displayMain.Invalidate();
                         UpdateKeypad(displayMain.XValue.UnitDefinition.Symbol);
@@ -3218,7 +3216,7 @@ namespace Valsara.Advantage.Forms
 
          if (dialogType == PanelDialogType.ConvertUnits || dialogType == PanelDialogType.SelectUnits)
          {
-            if ((panelDialogLabel != null) || (convetType != UnitConvertTypes.MainDisplay))
+            if ((panelDialogLabel != null) || (convertType != UnitConvertTypes.MainDisplay))
             {
                panelDialogLabel = null;
                HidePanelDialog();
