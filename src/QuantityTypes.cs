@@ -43,7 +43,7 @@ namespace Valsara.Advantage
 			UnitDefinitionsCollection unit_definitions;
 
 			float[] dims = new float[10];
-			dims[6] = 1;
+			dims[(int)Enums.Dimensions.PlaneAngle] = 1;
 
 			qt = CreateQuantityType(type_name, dims);
 			unit_definitions = qt.UnitDefinitions;
@@ -56,7 +56,7 @@ namespace Valsara.Advantage
 
 			type_name = "Area";
 			dims = new float[10];
-			dims[1] = 2;
+			dims[(int)Enums.Dimensions.Length] = 2;
 			qt = CreateQuantityType(type_name, dims);
 			unit_definitions = qt.UnitDefinitions;
 			unit_definitions.CreateUnitDefinition(qt, "cm^2^", Math.Pow(10.0,-4.0));
@@ -73,7 +73,7 @@ namespace Valsara.Advantage
 
 			type_name = "Currency";
 			dims = new float[10];
-			dims[9] = 1;
+			dims[(int)Enums.Dimensions.Currency] = 1;
 			qt = CreateQuantityType(type_name, dims);
 			unit_definitions = qt.UnitDefinitions;
 			unit_definitions.CreateUnitDefinition(qt, App.FormatCurrencySymbolWithCode("USD"), 1, true, true);	//Place holder until we read in values from the Rates file.
@@ -86,7 +86,7 @@ namespace Valsara.Advantage
 
 			type_name = "Length";
 			dims = new float[10];
-			dims[1] = 1;
+			dims[(int)Enums.Dimensions.Length] = 1;
 			qt = CreateQuantityType(type_name, dims);
 			unit_definitions = qt.UnitDefinitions;
 			unit_definitions.CreateUnitDefinition(qt, "cm", 0.01);
@@ -113,7 +113,7 @@ namespace Valsara.Advantage
 
 			type_name = "Temperature";
 			dims = new float[10];
-			dims[2] = 1;
+			dims[(int)Enums.Dimensions.Temperature] = 1;
 			qt = CreateQuantityType(type_name, dims);
 			unit_definitions = qt.UnitDefinitions;
 			unit_definitions.CreateUnitDefinition(qt, "°C", 1.0);
@@ -126,7 +126,7 @@ namespace Valsara.Advantage
 
 			type_name = "Time";
 			dims = new float[10];
-			dims[8] = 1;
+			dims[(int)Enums.Dimensions.Time] = 1;
 			qt = CreateQuantityType(type_name, dims);
 			unit_definitions = qt.UnitDefinitions;
 			unit_definitions.CreateUnitDefinition(qt, "day", 24 * 60 * 60);
@@ -140,7 +140,7 @@ namespace Valsara.Advantage
 
 			type_name = "Volume";
 			dims = new float[10];
-			dims[1] = 3;
+			dims[(int)Enums.Dimensions.Length] = 3;
 			qt = CreateQuantityType(type_name, dims);
 			unit_definitions = qt.UnitDefinitions;
 			unit_definitions.CreateUnitDefinition(qt, "cup", 0.0002365882365);

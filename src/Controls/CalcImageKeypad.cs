@@ -483,8 +483,8 @@ namespace Valsara.Advantage.Controls
 			{
 				if(this.lastKeyPressed != KeyCommands.KeyNone)
 				{
-					int indexOf = App.GetUnitButtonIndex(this.lastKeyPressed);
-					string name = App.Settings.quickPickUnits[indexOf];
+					int unitButtonIndex = App.GetUnitButtonIndex(this.lastKeyPressed);
+					string name = App.Settings.quickPickUnits[unitButtonIndex];
 					if(name.Length > 6)
 					{
 						if(name.Length > 8)
@@ -521,7 +521,7 @@ namespace Valsara.Advantage.Controls
 		{
 			if(this.keypadIndex == KeypadIndex.MiniUnits)
 			{
-				Rectangle stringSize;
+				Rectangle buttonRect;
 				KeypadColumn column;
 				KeypadButton currButton;
 
@@ -533,11 +533,11 @@ namespace Valsara.Advantage.Controls
 						currButton = column.Buttons[j];
 						//only need to mess with Buttons, since that is what the
 						//unit buttons are on the MiniKeypad
-						stringSize = new Rectangle(column.left, currButton.top, column.right - column.left,
+						buttonRect = new Rectangle(column.left, currButton.top, column.right - column.left,
 							currButton.bottom - currButton.top);
 				
-						int indexOf = App.GetUnitButtonIndex(currButton.keyID);
-						string name = App.Settings.quickPickUnits[indexOf];
+						int unitButtonIndex = App.GetUnitButtonIndex(currButton.keyID);
+						string name = App.Settings.quickPickUnits[unitButtonIndex];
 						if(name.Length > 6)
 						{
 							if(name.Length > 8)
@@ -546,12 +546,12 @@ namespace Valsara.Advantage.Controls
 							}
 					
 							DrawText.DrawString(graphics, name, App.Fonts.UnitButtonSmall, App.Brushes.Black, 
-								stringSize, ContentAlignment.MiddleCenter, false, true);
+								buttonRect, ContentAlignment.MiddleCenter, false, true);
 						}
 						else
 						{
 							DrawText.DrawString(graphics, name, App.Fonts.UnitButton, App.Brushes.Black, 
-								stringSize, ContentAlignment.MiddleCenter, false, true);
+								buttonRect, ContentAlignment.MiddleCenter, false, true);
 						}
 					}			
 				}
@@ -559,7 +559,7 @@ namespace Valsara.Advantage.Controls
 		}
 		/// <summary>
 		/// When the mouse is pressed, we need to see, again by reapeated
-		/// use of the KeypadSingleColumn struct, which key was pressed.
+		/// use of the KeypadColumn struct, which key was pressed.
 		/// Again, it only checks the "up and down" values, since this is
 		/// all column based, and not row based.
 		/// </summary>

@@ -118,14 +118,14 @@ namespace Valsara.Advantage.Controls
 				SetDefaultTabOrder();
 			}
 
-			if (tabTypes.Length <= 6)
+			if (tabTypes.Length <= maxVisibleTabs)
 			{
 				visibleTabCount = (byte)tabTypes.Length;
 				visibleWidth = (short)(visibleTabCount * tabWidth);
 			}
 			else
 			{
-				visibleTabCount = 6;
+				visibleTabCount = maxVisibleTabs;
 				visibleWidth = (short)(visibleTabCount * tabWidth + popWidth);
 			}
         }
